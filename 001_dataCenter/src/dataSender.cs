@@ -1,0 +1,1380 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace dataCenter
+{
+    public class dataSender
+    {
+
+        /// <summary>
+        /// Command ids used only to match pending entries by kind. The reserved values keep the
+        /// numbering, so existing ids must not shift.
+        /// </summary>
+        enum commands : int
+        {
+            /// <summary>
+            /// Numbers are fixed explicitly. Inserting or removing a member must not renumber the
+            /// others.
+            /// </summary>
+            reserved1 = 1,
+            login = 2,
+            reserved3 = 3,
+            getTopPlayers = 4,
+            getUserData = 5,
+            setUserData = 6,
+            uploadPic = 7,
+            getPicsCount = 8,
+            getPic = 9,
+            likePic = 10,
+            changeInfo = 11,
+            deletePic = 12,
+            publicatePic = 13,
+            depublicatePic = 14,
+            getGalleryPic = 15,
+            reserved16 = 16,
+            reserved17 = 17,
+            checkIfClanExists = 18,
+            createClan = 19,
+            joinClan = 20,
+            quitClan = 21,
+            getUserIdByName = 22,
+            reserved23 = 23,
+            reserved24 = 24,
+            reserved25 = 25,
+            reserved26 = 26,
+            reserved27 = 27,
+            reserved28 = 28,
+            forceQuitClan = 29,
+            friendRequest = 30,
+            deleteFriend = 31,
+            reserved32 = 32,
+            reserved33 = 33,
+            getFriends = 34,
+            getClanCreator = 35,
+            checkIfFriend = 36,
+            friendRequestAccept = 37,
+            getClanRating = 38,
+            getClanPlayers = 39,
+            getTopClans = 40,
+            userAddLike = 41,
+            admDepublicatePic = 42,
+            admBanUser = 43,
+        }
+
+
+        /// <summary>
+        /// One pending request. dtcntywcrm is its command id, dtcntfonlw its state (0 pending, 1
+        /// success, -1 failure, per dtcntjjnnt), dtcntdvcsv the reply text, and dtcntydyrm the
+        /// handlers keyed by the state they belong to.
+        /// </summary>
+        public class dtcntpdkay
+        {
+            public int dtcntfonlw = 0;
+            /// <summary>
+            /// At most two handlers are ever added, one for each final state, and each is found by
+            /// its key.
+            /// </summary>
+            public HashSet<KeyValuePair<int, Action<string>>> dtcntydyrm = new HashSet<KeyValuePair<int, Action<string>>>();
+            public int dtcntywcrm = 0;
+            public string dtcntdvcsv = "";
+            dataSender owner;
+            void removeFromOwner()
+            {
+                owner.dtcnteqzer.Remove(this);
+            }
+            /// <summary>
+            /// Aborts the polling thread. Any exception from Abort, such as on a thread that has
+            /// not started or has already ended, is swallowed. The entry itself is not removed
+            /// here, and callers do that separately.
+            /// </summary>
+            public void Close()
+            {
+                try
+                {
+                    runningThread.Abort();
+                }
+                catch
+                {
+
+                }
+            }
+            public dtcntpdkay(dataSender inOwner, int inCommandId, int inState, Action<string> inOnSuccess, Action<string> inOnError, Thread inRunningthread)
+            {
+                owner = inOwner;
+                dtcntywcrm = inCommandId;
+                dtcntfonlw = inState;
+
+                runningThread = inRunningthread;
+
+                // Key 1 matches dtcntjjnnt.dtcntpmlpku. The handler calls the user's success
+                // callback, if there is one, and then drops this entry from the owner's list.
+                dtcntydyrm.Add(new KeyValuePair<int, Action<string>>(1, (resultStr) =>
+                {
+                    if (inOnSuccess != null)
+                    {
+                        inOnSuccess(resultStr);
+                    }
+                    // Removal comes after the callback, so the callback still runs while the entry
+                    // is listed.
+                    removeFromOwner();
+                }));
+                // Key -1 matches dtcntjjnnt.dtcntvqwmrv. The error callback runs first, and the
+                // entry is then removed, just as on success.
+                dtcntydyrm.Add(new KeyValuePair<int, Action<string>>(-1, (resultStr) =>
+                {
+                    if (inOnError != null)
+                    {
+                        inOnError(resultStr);
+                    }
+                    removeFromOwner();
+                }));
+            }
+            /// <summary>
+            /// The outer polling thread, kept only so Close can abort it.
+            /// </summary>
+            private Thread runningThread;
+
+
+
+
+        }
+        /// <summary>
+        /// Shared by all requests. Each request's inner thread calls it concurrently with the
+        /// others.
+        /// </summary>
+        dtcnt_zehyivon connection;
+        //init
+        public List<dtcntpdkay> dtcnteqzer = new List<dtcntpdkay>();
+
+        /// <summary>
+        /// Separator-to-token pairs shared by coding and encoding.
+        /// </summary>
+        List<KeyValuePair<string, string>> pars = new List<KeyValuePair<string, string>>();
+
+        /// <summary>
+        /// Creates the connection and fills the escape table. Every request then goes through this
+        /// one connection.
+        /// </summary>
+        public dataSender(string IPRaw, int portRaw)
+        {
+            connection = new dtcnt_zehyivon(IPRaw, portRaw);
+
+            // The pairs are applied in list order. None of the replacement tokens contains any of
+            // the key characters, so the order of replacement does not change the result.
+            pars.Add(new KeyValuePair<string, string>("|", "$(1)"));
+            pars.Add(new KeyValuePair<string, string>(",", "$(2)"));
+            pars.Add(new KeyValuePair<string, string>(";", "$(3)"));
+            pars.Add(new KeyValuePair<string, string>(":", "$(4)"));
+            pars.Add(new KeyValuePair<string, string>("^", "$(5)"));
+            pars.Add(new KeyValuePair<string, string>(".", "$(6)"));
+        }
+        /// <summary>
+        /// Replaces the protocol separators in text with "$(n)" tokens, so user text cannot split a
+        /// request. For example, "a;b.c" becomes "a$(3)b$(6)c". The API methods below do not apply
+        /// it themselves, so the caller does.
+        /// </summary>
+        public string coding(string text)
+        {
+            string result = text;
+            foreach(var par in pars)
+            {
+                result = result.Replace(par.Key, par.Value);
+            }
+            return result;
+        }
+        /// <summary>
+        /// Reverses coding by turning each "$(n)" back into its character. For example, "a$(3)b"
+        /// becomes "a;b". Any literal "$(n)" already in the text is also converted.
+        /// </summary>
+        public string encoding(string text)
+        {
+            string result = text;
+            foreach (var par in pars)
+            {
+                result = result.Replace(par.Value, par.Key);
+            }
+            return result;
+        }
+        /// <summary>
+        /// State values for dtcntfonlw. They must stay equal to the keys 1 and -1 used in
+        /// dtcntydyrm, and 0 is the starting state given in every call.
+        /// </summary>
+        public enum dtcntjjnnt : int
+        {
+            dtcntyufzko = 0,
+            dtcntpmlpku = 1,
+            dtcntvqwmrv = -1,
+        }
+
+        //API
+        public void login(string ID, string username, string password, string version, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                // The request runs on a second, inner thread while this outer thread polls the
+                // shared local every 50 ms. Close aborts only this outer thread, so the inner call
+                // still runs to its end after an overwrite.
+                string result = "NA";
+                // Request format is a five-character code, then '|', then ';'-separated arguments.
+                // Arguments are inserted as given, so a ';' or '|' inside them changes the field
+                // count unless coding was applied.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("eb1y0|{0};{1};{2};{3}", ID, username, password, version)))).Start();
+                while (true)
+                {
+
+                    // "NA" marks that no reply has arrived yet. The inner thread overwrites it
+                    // with the reply, so a reply that is itself exactly "NA" looks like no reply
+                    // and the loop keeps waiting.
+                    if (result != "NA")
+                    {
+                        // Takes the first pending entry with this command id. Without
+                        // overwriteCommand several entries of one kind can be pending, and each
+                        // reply then lands on the earliest one still in the list, not necessarily
+                        // the one this thread was created with.
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.login).ElementAt(0);
+
+                        // A reply counts as failure when it starts with "$3$;", "$0$;" or "$5$"
+                        // (the last with no semicolon required) or is empty. Anything else,
+                        // including unexpected text, counts as success.
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            // Marks the entry failed. The connection fields below are left
+                            // unchanged on failure.
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            // A successful login reply needs at least four ';'-separated fields,
+                            // or the index 3 split throws. Fields 0 and 3 are kept on the
+                            // connection, and the callback text is cut to fields 0–2. For example,
+                            // "a;b;c;d" stores "a" and "d" and passes "a;b;c".
+                            connection.dtcnt_sgvtvzgw = result.Split(';')[0];
+                            connection.dtcnt_kvenymyf = result.Split(';')[3];
+                            // Rebuilt from the first three fields only. Anything after field 3 is
+                            // dropped from the callback text.
+                            result = result.Split(';')[0] + ";" + result.Split(';')[1] + ";" + result.Split(';')[2];
+                        }
+                        // The reply text is stored for the state set just above, and the outer
+                        // thread then ends. Nothing in this method calls the success or error
+                        // handler itself.
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            // When set, every pending request of the same kind is aborted and dropped before this
+            // one is queued, so only the newest of that kind remains.
+            if (overwriteCommand)
+            {
+                // Iterates over a ToList copy because the ForEach removes from dtcnteqzer, and a
+                // List cannot be changed while it is being enumerated. Each removed entry also has
+                // its polling thread aborted.
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.login) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            // The entry must be in the list before the thread starts, since the polling thread
+            // finds its entry by command id and ElementAt(0) throws when none is present. It
+            // starts in state 0, the dtcntyufzko value.
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.login, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void getTopPlayers(int maxResults, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // maxResults is sent as a decimal string and is not range-checked here.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("57n1t|{0}", maxResults.ToString())))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getTopPlayers).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getTopPlayers) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getTopPlayers, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void getUserData(string userID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("8xl4i|{0}", userID)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getUserData).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getUserData) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getUserData, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void setUserData(int diamondsDelta, int likesDelta, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // Both values are deltas rather than totals, and negative numbers are sent with
+                // their '-' sign.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("788sw|{0};{1}", diamondsDelta.ToString(), likesDelta.ToString())))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.setUserData).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.setUserData) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.setUserData, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void uploadPic(string convertedBytes, string PicTheme, string picData, string picDate, int picLikes, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // Field order on the wire differs from the parameter order: theme, data, date and
+                // likes come first, and the converted bytes come last.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("c059o|{0};{1};{2};{3};{4}", PicTheme, picData, picDate, picLikes.ToString(), convertedBytes)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.uploadPic).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.uploadPic) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.uploadPic, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void getPicsCount(string userID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("05c9o|{0}", userID)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getPicsCount).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getPicsCount) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getPicsCount, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void getPic(string userID, int numDelta, bool byPOP, string picID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // byPOP is sent as "true" or "false" in lower case.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("99x4y|{0};{1};{2};{3}", userID, numDelta.ToString(), byPOP ? "true" : "false", picID)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getPic).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getPic) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getPic, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+
+        //API
+        public void likePic(string ownerID, string picID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("x99ym|{0};{1}", ownerID, picID)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.likePic).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.likePic) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.likePic, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        /// <summary>
+        /// Sent to the server as its integer value, so these numbers are part of the protocol.
+        /// </summary>
+        public enum paramsFlags : int
+        {
+            login = 1,
+            password = 2,
+            displayName = 3,
+            userInfo = 4,
+        }
+        //API
+        public void changeInfo(paramsFlags paramFlag, string paramValue, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // The flag is sent as its number (1–4), followed by the new value.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("x12yg|{0};{1}", ((int)paramFlag).ToString(), paramValue)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.changeInfo).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.changeInfo) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.changeInfo, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+       
+        //API
+        public void deletePic(string picID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("g19ag|{0}", picID)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.deletePic).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.deletePic) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.deletePic, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void publicatePic(string picID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("n39ga|{0}", picID)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.publicatePic).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.publicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.publicatePic, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void depublicatePic(string picID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("l2uyt|{0}", picID)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.depublicatePic).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.depublicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.depublicatePic, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+
+
+        //API
+        public void getGalleryPic(int delta, bool byPOP, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // delta is sent as a decimal string, and byPOP as "true" or "false".
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("iuq14|{0};{1}", delta.ToString(), byPOP ? "true" : "false")))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getGalleryPic).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getGalleryPic) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getGalleryPic, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+
+        //API
+        public void checkIfClanExists(string clanName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ygq12|{0}", clanName)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.checkIfClanExists).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.checkIfClanExists) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.checkIfClanExists, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void createClan(string clanName, string clanSecretKey, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // Name and secret key go as two ';'-separated fields, so neither may hold an
+                // unescaped ';'.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ywe22|{0};{1}", clanName, clanSecretKey)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.createClan).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.createClan) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.createClan, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void joinClan(string clanName, string clanSecretKey, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // Same field layout as createClan: the clan name, then the secret key.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("vve28|{0};{1}", clanName, clanSecretKey)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.joinClan).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.joinClan) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.joinClan, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void quitClan(string clanName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("pow94|{0}", clanName)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.quitClan).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.quitClan) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.quitClan, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void getUserIdByName(string userDisplayName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjaw2|{0}", userDisplayName)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getUserIdByName).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getUserIdByName) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getUserIdByName, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void forceQuitClan(string userId, string clanName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("iipot|{0};{1}", userId, clanName)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.forceQuitClan).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.forceQuitClan) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.forceQuitClan, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void friendRequest(string friendUserId, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("cxcqm|{0}", friendUserId)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.friendRequest).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.friendRequest) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.friendRequest, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void deleteFriend(string friendUserId, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("tttrz|{0}", friendUserId)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.deleteFriend).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.deleteFriend) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.deleteFriend, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void getFriends(string userId, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("hhgap|{0}", userId)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getFriends).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getFriends) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getFriends, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void getClanCreator(string clanName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("bbnre|{0}", clanName)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getClanCreator).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanCreator) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanCreator, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+
+        //API
+        public void checkIfFriend(string userIdToCheck, string userIdWhereCheck, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjhqr|{0};{1}", userIdToCheck, userIdWhereCheck)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.checkIfFriend).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.checkIfFriend) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.checkIfFriend, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void friendRequestAccept(string userIdWhoCall, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("vbbew|{0}", userIdWhoCall)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.friendRequestAccept).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.friendRequestAccept) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.friendRequestAccept, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+
+        //API
+        public void getClanRating(string clanName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjhgq|{0}", clanName)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getClanRating).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanRating) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanRating, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void getClanPlayers(string clanName, bool getPlayersNames, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // getPlayersNames is sent as "true" or "false".
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ghfdp|{0};{1}", clanName, getPlayersNames?"true":"false")))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getClanPlayers).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanPlayers) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanPlayers, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void getTopClans(int maxResults, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("gggdd|{0}", maxResults.ToString())))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getTopClans).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getTopClans) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getTopClans, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        
+        //API
+        public void userAddLike(string userId, bool LikeOrDislike, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // true is sent as "+1" and false as "-1".
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ghtaa|{0};{1}", userId, LikeOrDislike?"+1":"-1")))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.userAddLike).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.userAddLike) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.userAddLike, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void admDltFrmGllr(string userId, string PicId, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // Registered under commands.admDepublicatePic, so overwriteCommand cancels pending
+                // requests of that id.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("bbgtq|{0};{1}", userId, PicId)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.admDepublicatePic).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admDepublicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admDepublicatePic, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+        //API
+        public void admBnUsr(string userId, bool bnSt, int bnDs, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // The ban flag is sent as "1" or "0", and bnDs as a decimal string.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjkre|{0};{1};{2}", userId, (bnSt)?"1":"0", bnDs.ToString())))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.admBanUser).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admBanUser) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admBanUser, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+
+        /// <summary>
+        /// Pending entries for this call are tracked under commands.admBanUser, the same id that
+        /// admBnUsr uses. Overwriting with either method therefore cancels pending requests of
+        /// both.
+        /// </summary>
+        public void admSetUsrDt(string userId, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
+        {
+            var thread = new Thread(new ThreadStart(() => {
+                string result = "NA";
+                // The request ends with a trailing ';' after the user id, which leaves an empty
+                // last field.
+                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("hhgzq|{0};", userId)))).Start();
+                while (true)
+                {
+
+                    if (result != "NA")
+                    {
+                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.admBanUser).ElementAt(0);
+
+                        if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                        }
+                        else
+                        {
+                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                        }
+                        task.dtcntdvcsv = result;
+                        break;
+                    }
+                    Thread.Sleep(50);
+                }
+            }));
+            if (overwriteCommand)
+            {
+                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admBanUser) { x.Close(); dtcnteqzer.Remove(x); } });
+            }
+            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admBanUser, 0, onSuccess, onError, thread));
+            thread.Start();
+        }
+
+    }
+}
