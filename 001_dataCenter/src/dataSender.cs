@@ -132,9 +132,9 @@ namespace dataCenter
                 }));
             }
             /// <summary>
-            /// The outer polling thread, kept only so Close can abort it.
+            /// The outer polling thread, kept so Close can abort it and the thread can find its entry.
             /// </summary>
-            private Thread runningThread;
+            internal Thread runningThread;
 
 
 
@@ -228,11 +228,9 @@ namespace dataCenter
                     // and the loop keeps waiting.
                     if (result != "NA")
                     {
-                        // Takes the first pending entry with this command id. Without
-                        // overwriteCommand several entries of one kind can be pending, and each
-                        // reply then lands on the earliest one still in the list, not necessarily
-                        // the one this thread was created with.
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.login).ElementAt(0);
+                        // Takes the entry created with this thread, so each reply lands on its
+                        // own request even when several of one kind are pending.
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         // A reply counts as failure when it starts with "$3$;", "$0$;" or "$5$"
                         // (the last with no semicolon required) or is empty. Anything else,
@@ -275,7 +273,7 @@ namespace dataCenter
                 dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.login) { x.Close(); dtcnteqzer.Remove(x); } });
             }
             // The entry must be in the list before the thread starts, since the polling thread
-            // finds its entry by command id and ElementAt(0) throws when none is present. It
+            // finds its entry by its own thread and First throws when none is present. It
             // starts in state 0, the dtcntyufzko value.
             dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.login, 0, onSuccess, onError, thread));
             thread.Start();
@@ -292,7 +290,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getTopPlayers).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -326,7 +324,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getUserData).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -362,7 +360,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.setUserData).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -398,7 +396,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.uploadPic).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -432,7 +430,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getPicsCount).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -467,7 +465,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getPic).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -502,7 +500,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.likePic).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -547,7 +545,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.changeInfo).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -582,7 +580,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.deletePic).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -616,7 +614,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.publicatePic).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -650,7 +648,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.depublicatePic).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -687,7 +685,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getGalleryPic).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -722,7 +720,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.checkIfClanExists).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -758,7 +756,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.createClan).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -793,7 +791,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.joinClan).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -827,7 +825,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.quitClan).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -861,7 +859,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getUserIdByName).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -895,7 +893,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.forceQuitClan).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -929,7 +927,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.friendRequest).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -963,7 +961,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.deleteFriend).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -997,7 +995,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getFriends).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1031,7 +1029,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getClanCreator).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1066,7 +1064,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.checkIfFriend).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1100,7 +1098,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.friendRequestAccept).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1135,7 +1133,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getClanRating).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1170,7 +1168,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getClanPlayers).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1204,7 +1202,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.getTopClans).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1240,7 +1238,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.userAddLike).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1276,7 +1274,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.admDepublicatePic).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1311,7 +1309,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.admBanUser).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1352,7 +1350,7 @@ namespace dataCenter
 
                     if (result != "NA")
                     {
-                        var task = dtcnteqzer.Where(x => x.dtcntywcrm == (int)commands.admBanUser).ElementAt(0);
+                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {

@@ -413,18 +413,18 @@ public class CrocManager : Photon.MonoBehaviour {
     [PunRPC]
     public void SetState(int i, float timeS)
     {
-        if (i == 1) { state = CState.START; }
-        else if (i == 2)
+        if (i == 0) { state = CState.START; }
+        else if (i == 1)
         {
             state = CState.COUNTDOWN;
             startTimeRound = timeS;
         }
-        else if (i == 3)
+        else if (i == 2)
         {
             state = CState.ROUND;
             startTimeRound = timeS;
         }
-        else if (i == 4)
+        else if (i == 3)
         {
             state = CState.FINISHED;
             startTimeRound = timeS;

@@ -149,12 +149,12 @@ public class DrawLocal : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Restores saved pixels in insertion order; if a pixel was recorded twice the later entry
-	/// wins, and that entry may already hold the preview colour.
+	/// Restores saved pixels newest first, so a pixel recorded twice ends with the colour it had
+	/// before the preview.
 	/// </summary>
 	void Undo_Points()
 	{
-		for (int i = 0; i < Points.Count; i++)
+		for (int i = Points.Count - 1; i >= 0; i--)
 		{
 			textureNew.SetPixel(Points[i].pos_x, Points[i].pos_y, Points[i].pr_color);
 		}
