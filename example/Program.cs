@@ -100,7 +100,7 @@ public static class Program
         WaitFor("the end of the round", () => all.All(i => State(i) == "FINISHED"), 0.5f);
         s.Run(1);
         for (int i = 1; i <= n; i++) Console.WriteLine("P" + i + " picture: " + Pictures(i));
-        WaitFor("the next round", () => all.All(i => State(i) == "START"), 0.5f);
+        WaitFor("the next round", () => all.All(i => State(i) != "FINISHED"), 0.5f);
     }
 
     // Where the player's pictures went: the data server's count for a logged-in player, else the PNG files it wrote.

@@ -35,7 +35,9 @@ public class RoundTests
 
     static string Text(PlayerDomain p, string field) { return p.Run(f => ((UnityEngine.UI.Text)typeof(GameManager).GetField(f).GetValue(GameManager.singleton)).text, field); }
 
-    static bool All(Session s, string state) { return s.Players.All(p => p.Run(() => LevelManager.instance != null ? LevelManager.instance.state.ToString() : CrocManager.singleton.state.ToString()) == state); }
+    static string[] States(Session s) { return s.Players.Select(p => p.Run(() => LevelManager.instance != null ? LevelManager.instance.state.ToString() : CrocManager.singleton.state.ToString())).ToArray(); }
+
+    static bool All(Session s, string state) { return States(s).All(x => x == state); }
 
     static void Vote(Session s, PlayerDomain voter, PlayerDomain painter)
     {
@@ -105,7 +107,8 @@ public class RoundTests
             Assert.Equal("1", Ask(s, (ds, done) => ds.getPicsCount("1", done)));
             Assert.Equal("5;5", string.Join(";", Ask(s, (ds, done) => ds.getUserData("1", done)).Split(';').Skip(3).Take(2)));
             Assert.Single(Directory.GetFiles(p3.Run(() => Application.persistentDataPath), "scr-*.png"));
-            Assert.True(s.Until(() => All(s, "START"), 0.5f));
+            // Each player goes on to the next round five seconds after its own end of the round.
+            Assert.True(s.Until(() => !States(s).Contains("FINISHED"), 0.5f));
             Assert.All(s.Players, p => Assert.Equal(0, Game.Errors(p)));
         }
     }
