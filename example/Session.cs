@@ -83,14 +83,13 @@ public class Session : IDisposable
         for (int i = 1; i <= players; i++) Add(mode, dataDir, i);
     }
 
-    public PlayerDomain Add(string mode, string dataDir, int i)
+    void Add(string mode, string dataDir, int i)
     {
         AppDomain domain = AppDomain.CreateDomain("P" + i, null, AppDomain.CurrentDomain.SetupInformation);
         PlayerDomain p = (PlayerDomain)domain.CreateInstanceAndUnwrap(typeof(PlayerDomain).Assembly.FullName, typeof(PlayerDomain).FullName);
         p.Start(Room, "P" + i, mode, Path.Combine(dataDir, "P" + i), Data.DataPort, Data.ChatPort, i);
         domains.Add(domain);
         Players.Add(p);
-        return p;
     }
 
     // After each frame (the example prints what changed).
