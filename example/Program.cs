@@ -26,7 +26,7 @@ public static class Program
         if (!s.Until(condition, dt, 5000)) throw new Exception("never happened: " + what);
     }
 
-    static string State(int i) { return P(i).Run(() => LevelManager.instance != null ? LevelManager.instance.state.ToString() : CrocManager.singleton.state.ToString()); }
+    static string State(int i) { return P(i).State(); }
 
     static void Tap(int i, KeyCode key) { s.Tap(P(i), key); }
 

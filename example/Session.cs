@@ -23,6 +23,8 @@ public class PlayerDomain : MarshalByRefObject
     }
 
     public void Frame(float dt) { Engine.Frame(dt); }
+    // The round's state in the level that is loaded.
+    public string State() { return LevelManager.instance != null ? LevelManager.instance.state.ToString() : CrocManager.singleton.state.ToString(); }
     public T Run<T>(Func<T> f) { return f(); }
     public T Run<A, T>(Func<A, T> f, A arg) { return f(arg); }
     public void Key(KeyCode key, bool down) { Input.SetKey(key, down); }

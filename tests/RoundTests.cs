@@ -35,7 +35,7 @@ public class RoundTests
 
     static string Text(PlayerDomain p, string field) { return p.Run(f => ((UnityEngine.UI.Text)typeof(GameManager).GetField(f).GetValue(GameManager.singleton)).text, field); }
 
-    static string[] States(Session s) { return s.Players.Select(p => p.Run(() => LevelManager.instance != null ? LevelManager.instance.state.ToString() : CrocManager.singleton.state.ToString())).ToArray(); }
+    static string[] States(Session s) { return s.Players.Select(p => p.State()).ToArray(); }
 
     static bool All(Session s, string state) { return States(s).All(x => x == state); }
 
