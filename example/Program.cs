@@ -93,11 +93,17 @@ public static class Program
         s.ClickAt(P(n), MyCanvas(P(n)));
         WaitFor("the vote", () => all.All(i => State(i) == "VOITING"), 1);
         s.Run(0.5f);
-        // Everyone votes for the first player's picture; the first player for the second's.
-        int first = P(1).Run(() => PhotonNetwork.player.ID), second = P(2).Run(() => PhotonNetwork.player.ID);
-        foreach (int i in all)
-            s.ClickAt(P(i), P(i).Run(id => "LobbyPlane" + Array.FindIndex(LevelManager.instance.LobbyPlanes, p => p.GetComponent<VoitPlane>().id == id), i == 1 ? second : first));
-        WaitFor("the end of the round", () => all.All(i => State(i) == "FINISHED"), 0.5f);
+        // In each set of up to four pictures, everyone votes for the first player's picture, the first player for the first other one;
+        // the sets go on until one picture wins.
+        int first = P(1).Run(() => PhotonNetwork.player.ID);
+        Func<bool> finished = () => all.All(i => State(i) == "FINISHED");
+        while (!finished())
+        {
+            foreach (int i in all)
+                s.ClickAt(P(i), P(i).Run(id => "LobbyPlane" + Array.FindIndex(LevelManager.instance.LobbyPlanes, p => p.activeSelf && p.GetComponent<VoitPlane>().id != PhotonNetwork.player.ID && (p.GetComponent<VoitPlane>().id == id || id == PhotonNetwork.player.ID)), first));
+            WaitFor("the end of the set", () => finished() || P(2).Run(() => LevelManager.instance.LobbyPlanes.All(p => !p.activeSelf)), 0.5f);
+            WaitFor("the next set", () => finished() || P(2).Run(() => LevelManager.instance.LobbyPlanes.Any(p => p.activeSelf)), 0.5f);
+        }
         s.Run(1);
         for (int i = 1; i <= n; i++) Console.WriteLine("P" + i + " picture: " + Pictures(i));
         WaitFor("the next round", () => all.All(i => State(i) != "FINISHED"), 0.5f);
@@ -119,10 +125,17 @@ public static class Program
         return reply;
     }
 
+    // The three words on the master's buttons.
+    static void Offered(int i)
+    {
+        Console.WriteLine("P" + i + " is offered: " + P(i).Run(() => string.Join(", ", GameManager.singleton.BtSelect1.text, GameManager.singleton.BtSelect2.text, GameManager.singleton.BtSelect3.text)));
+    }
+
     static void Croc(int n)
     {
         int[] all = Enumerable.Range(1, n).ToArray();
         WaitFor("the master's words", () => P(1).Run(() => GameManager.singleton.PanelSelectThm.activeSelf));
+        Offered(1);
         P(1).Click("Word2");
         WaitFor("the round", () => all.All(i => State(i) == "ROUND"), 0.5f);
         Stroke(new[] { 1 }, p => "CrocPlane", 0.3f, 0.3f, 0.7f, 0.7f);
@@ -145,6 +158,7 @@ public static class Program
         int master = all.First(i => P(i).Run(() => PhotonNetwork.isMasterClient));
         Console.WriteLine("P" + master + " is the master now and picks a word");
         WaitFor("the new master's words", () => P(master).Run(() => GameManager.singleton.PanelSelectThm.activeSelf));
+        Offered(master);
         P(master).Click("Word1");
         s.Run(1);
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using dataCenter;
@@ -35,6 +36,8 @@ public class RoundTests
 
     static string Text(PlayerDomain p, string field) { return p.Run(f => ((UnityEngine.UI.Text)typeof(GameManager).GetField(f).GetValue(GameManager.singleton)).text, field); }
 
+    static string[] Sheet(string name) { return File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages", name + ".txt")); }
+
     static string[] States(Session s) { return s.Players.Select(p => p.State()).ToArray(); }
 
     static bool All(Session s, string state) { return States(s).All(x => x == state); }
@@ -70,43 +73,50 @@ public class RoundTests
     }
 
     [Fact]
-    public void PainterRoundRunsFromStartToFinishedWithATieVotedAgain()
+    public void PainterRoundRunsFromStartToFinishedWithATieVotedAgainAndEachSetsVotesCountedOnce()
     {
-        using (Session s = Game.Start("painter", 4))
+        using (Session s = Game.Start("painter", 5))
         {
-            PlayerDomain p1 = s.Players[0], p2 = s.Players[1], p3 = s.Players[2], p4 = s.Players[3];
+            PlayerDomain p1 = s.Players[0], p2 = s.Players[1], p3 = s.Players[2], p4 = s.Players[3], p5 = s.Players[4];
             Login(s, p1, "ann", "pw");
             Assert.True(s.Until(() => p1.Run(() => GameManager.singleton.logined)));
             foreach (PlayerDomain p in s.Players) Join(s, p);
             Assert.True(s.Until(() => All(s, "COUNTDOWN")));
             Assert.True(s.Until(() => All(s, "FIGHT"), 0.5f));
+            int key = p1.Run(() => LevelManager.instance.RandomValue);
+            Assert.Contains("WORD" + key + "=" + Text(p1, "Theme"), Sheet("THM"));
             s.Stroke(new[] { p1 }, Game.MyPlane, 0.2f, 0.5f, 0.8f, 0.5f);
             // Within 4 to 12 seconds the picture reaches the others, on the painter's plane.
             Assert.True(s.Until(() => p2.Run(spawn => Game.Inked(Game.Art((Texture2D)LevelManager.instance.PlanesTexture[spawn].material.mainTexture)) > 70,
                 p1.Run(() => (int)PhotonNetwork.player.CustomProperties["spawn"])), 0.5f));
             Assert.True(s.Until(() => All(s, "VOITING"), 1));
             s.Run(0.5f);
+            // Four pictures a set: P5's waits for the next.
             Vote(s, p1, p2);
             Vote(s, p2, p1);
             Vote(s, p3, p1);
             Vote(s, p4, p2);
-            // Two each: the two pictures are voted on again.
+            Vote(s, p5, p3);
+            // Two each: the two pictures are voted on again, with P5's.
             Assert.True(s.Until(() => p3.Run(() => LevelManager.instance.LobbyPlanes.Count(o => o.activeSelf)) == 0, 0.5f));
-            Assert.True(s.Until(() => p3.Run(() => LevelManager.instance.LobbyPlanes.Count(o => o.activeSelf)) == 2));
+            Assert.True(s.Until(() => p3.Run(() => LevelManager.instance.LobbyPlanes.Count(o => o.activeSelf)) == 3));
             Vote(s, p1, p2);
             Vote(s, p2, p1);
             Vote(s, p3, p1);
-            Vote(s, p4, p1);
+            Vote(s, p4, p5);
+            Vote(s, p5, p1);
             Assert.True(s.Until(() => All(s, "FINISHED"), 0.5f));
             string ann = p1.Run(() => PhotonNetwork.player.NickName);
             Assert.All(s.Players, p => Assert.Equal(ann, p.Run(() => LevelManager.instance.WinnerText.text)));
+            // Each player's score is the votes its picture got in the sets it was shown in.
             Assert.Equal("+5 + 5", Text(p1, "scoreFinal") + " " + Text(p1, "diamondFinal"));
-            Assert.Equal("+3", Text(p2, "scoreFinal"));
+            Assert.Equal("+3 +1 +0 +1", string.Join(" ", new[] { p2, p3, p4, p5 }.Select(p => Text(p, "scoreFinal"))));
             // The logged-in winner's score and picture reach the data server; a guest's picture is written as a PNG.
             s.Run(1);
             Assert.Equal("1", Ask(s, (ds, done) => ds.getPicsCount("1", done)));
             Assert.Equal("5;5", string.Join(";", Ask(s, (ds, done) => ds.getUserData("1", done)).Split(';').Skip(3).Take(2)));
-            Assert.Single(Directory.GetFiles(p3.Run(() => Application.persistentDataPath), "scr-*.png"));
+            Assert.Equal("5", Ask(s, (ds, done) => ds.getPic("1", 0, false, "", done)).Split(';')[5]);
+            Assert.Single(Directory.GetFiles(p3.Run(() => Application.persistentDataPath), "scr-" + key + "-1-*.png"));
             // Each player goes on to the next round five seconds after its own end of the round.
             Assert.True(s.Until(() => !States(s).Contains("FINISHED"), 0.5f));
             Assert.All(s.Players, p => Assert.Equal(0, Game.Errors(p)));
@@ -126,10 +136,12 @@ public class RoundTests
         {
             PlayerDomain p1 = s.Players[0], p2 = s.Players[1], p3 = s.Players[2], p4 = s.Players[3];
             Croc(s);
+            // The master is offered the sheet's words for the drawn key and the two after it.
+            int key = p1.Run(() => CrocManager.singleton.RandomWords);
+            Assert.Subset(new HashSet<string>(Sheet("CRC")), new HashSet<string>(p1.Run(() => new[] { GameManager.singleton.BtSelect1.text, GameManager.singleton.BtSelect2.text, GameManager.singleton.BtSelect3.text }).Select((w, i) => "CR" + (key + i) + "=" + w)));
             p1.Click("Word3");
             Assert.True(s.Until(() => All(s, "ROUND"), 0.5f));
-            int word = p1.Run(() => CrocManager.singleton.RandomWords + 2);
-            Assert.All(s.Players, p => Assert.Equal(word, p.Run(() => Chat.SystemChat.WORDCROC)));
+            Assert.All(s.Players, p => Assert.Equal(key + 2, p.Run(() => Chat.SystemChat.WORDCROC)));
             s.Stroke(new[] { p1 }, p => "CrocPlane", 0.3f, 0.5f, 0.7f, 0.5f);
             Assert.True(s.Until(() => p2.Run(() => Game.Inked(Game.Art((Texture2D)CrocManager.singleton.Plane.GetComponent<MeshRenderer>().material.mainTexture))) > 30));
             s.Tap(p2, KeyCode.Return);
@@ -196,6 +208,7 @@ public class RoundTests
             Assert.True(s.Until(() => Text(p, "MSG") == "Login failed"));
             Login(s, p, "ann", "pw");
             Assert.True(s.Until(() => Text(p, "DiamondsText") == "2"));
+            Assert.Empty(Text(p, "MSG"));
             Assert.Equal(7, p.Run(() => GameManager.singleton.myLikes));
             // chatClient drops what is sent before it is connected, and its queue takes no line while it writes the first.
             System.Threading.Thread.Sleep(1000);

@@ -85,6 +85,7 @@ public class GameManager : MonoBehaviour
         string[] user = result.Split(';');
         userId = user[0];
         logined = true;
+        MSG.text = string.Empty;
         PhotonNetwork.player.NickName = user[1];
         sender.getUserData(userId, data =>
         {

@@ -633,6 +633,7 @@ public class LevelManager : Photon.MonoBehaviour
 
 	                }  
 	                }
+                    localPlayer.Points = 0;
 
             }
             break;
