@@ -22,13 +22,9 @@ public class DataCenterHarness : IDisposable
 
     protected dataSender Sender() { return new dataSender("127.0.0.1", Server.DataPort); }
 
-    // chatClient's loop writes its queue without a lock, and a line queued while it writes its
-    // login line can end the connection, so the clients are given a second to log in first.
     protected chatClient[] Chats(params string[] userIdAndClan)
     {
-        var clients = userIdAndClan.Select(s => new chatClient("127.0.0.1", Server.ChatPort, s.Split(':')[0], s.Split(':')[1])).ToArray();
-        Thread.Sleep(1000);
-        return clients;
+        return userIdAndClan.Select(s => new chatClient("127.0.0.1", Server.ChatPort, s.Split(':')[0], s.Split(':')[1])).ToArray();
     }
 
     // Logs the name in (registering it when unknown) and returns the user's id.
@@ -99,8 +95,8 @@ public class DataCenterHarness : IDisposable
         return port;
     }
 
-    // A listener that answers one request with an empty line.
-    protected static int EmptyReplyPort()
+    // A listener that answers one request with the given line.
+    protected static int OneReplyPort(string reply)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -110,7 +106,8 @@ public class DataCenterHarness : IDisposable
             {
                 var stream = client.GetStream();
                 new StreamReader(stream).ReadLine();
-                stream.Write(new byte[] { 10 }, 0, 1);
+                byte[] line = System.Text.Encoding.UTF8.GetBytes(reply + "\n");
+                stream.Write(line, 0, line.Length);
             }
             listener.Stop();
         }) { IsBackground = true }.Start();
@@ -223,14 +220,16 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D7_MissingRefusedAndEmptyRepliesAreFailures()
+    public void D7_MissingRefusedAndEmptyRepliesAreFailures_NAIsAReply()
     {
         var ds = Sender();
         Assert.Equal("err:$0$;user", Call(ds, (ok, err) => ds.getUserData("99", ok, err)));
         var refused = new dataSender("127.0.0.1", FreePort());
         Assert.Equal("err:$5$", Call(refused, (ok, err) => refused.getTopPlayers(5, ok, err)));
-        var empty = new dataSender("127.0.0.1", EmptyReplyPort());
+        var empty = new dataSender("127.0.0.1", OneReplyPort(""));
         Assert.Equal("err:", Call(empty, (ok, err) => empty.getTopPlayers(5, ok, err)));
+        var na = new dataSender("127.0.0.1", OneReplyPort("NA"));
+        Assert.Equal("ok:NA", Call(na, (ok, err) => na.getTopPlayers(5, ok, err)));
     }
 
     [Fact]
@@ -262,6 +261,21 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
+    public void D7_RequestsMadeWhileOthersFinishAllReachTheirHandlers()
+    {
+        var ds = Sender();
+        Login(ds, "ann");
+        int handled = 0;
+        // Requests go on being made while the polling threads of the earlier ones find their entries.
+        for (int i = 0; i < 2000; i++)
+        {
+            ds.getTopPlayers(1, r => handled++);
+            if (i % 10 == 0) Thread.Sleep(1);
+        }
+        Pump(ds, () => handled == 2000);
+    }
+
+    [Fact]
     public void D8_CodingEscapesEverySeparatorAndSurvivesTheServer()
     {
         var ds = Sender();
@@ -289,6 +303,28 @@ public class DataCenterTests : DataCenterHarness
         WaitUntil(() => bob.getMessages().Any(m => m.StartsWith("$5$:")));
         ann.close();
         cid.close();
+    }
+
+    [Fact]
+    public void D9_LinesQueuedWhileTheClientWritesAllArriveInOrder()
+    {
+        var chats = Chats("1:red", "2:red");
+        chatClient ann = chats[0], bob = chats[1];
+        SendUntil(bob, () => ann.sendText("1", "ready"), "1:ready");
+        // A line every 50 microseconds for 300 ms, so lines are queued while the client writes its queue.
+        var sent = new List<string>();
+        var clock = Stopwatch.StartNew();
+        while (clock.ElapsedMilliseconds < 300)
+        {
+            if (clock.Elapsed.TotalMilliseconds < sent.Count * 0.05) continue;
+            sent.Add("line " + sent.Count);
+            ann.sendText("1", sent.Last());
+        }
+        var got = new List<string>();
+        WaitUntil(() => { got.AddRange(bob.getMessages().Where(m => m != "1:ready")); return got.Count >= sent.Count; }, () => got.Count + " lines");
+        Assert.Equal(sent.Select(l => "1:" + l), got);
+        ann.close();
+        bob.close();
     }
 
     [Fact]

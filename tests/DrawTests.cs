@@ -67,6 +67,8 @@ public static class Game
 
 public class DrawTests
 {
+    static Texture2D oldest;
+
     [Fact]
     public void PenStrokeIsJoinedFromFrameToFrameAndUndoRedoTakeItBackAndForth()
     {
@@ -85,7 +87,7 @@ public class DrawTests
     }
 
     [Fact]
-    public void BoxPreviewFollowsTheCursorAndLeavesNothingBehind()
+    public void BoxAndLinePreviewsFollowTheCursorAndLeaveNothingBehind()
     {
         PlayerDomain p;
         using (Session s = Game.Fight(out p))
@@ -93,6 +95,11 @@ public class DrawTests
             s.Tap(p, KeyCode.Alpha6);
             Game.Drag(s, p, Game.MyPlane(p), 0.3f, 0.5f, 0.8f, 0.6f, 0.5f);
             Game.OnlyTheSmallBox(Game.Painted(p));
+            // A line of a hundred pixels and more has no gaps.
+            s.Tap(p, KeyCode.Alpha8);
+            Game.Drag(s, p, Game.MyPlane(p), 0.1f, 0.9f);
+            string[] art = Game.Painted(p);
+            Assert.All(Enumerable.Range(14, 100), k => Assert.Contains('#', art[k].Substring(k - 1, 3)));
         }
     }
 
@@ -134,8 +141,11 @@ public class DrawTests
         PlayerDomain p;
         using (Session s = Game.Fight(out p))
         {
+            p.Run(() => { oldest = Game.MyDraw().savedTextures[0]; return 0; });
             for (int i = 0; i < 22; i++) s.ClickAt(p, Game.MyPlane(p), 0.1f + i * 0.03f, 0.5f);
             Assert.Equal(20, p.Run(() => Game.MyDraw().savedTextures.Count));
+            // The picture dropped from the history is destroyed.
+            Assert.True(p.Run(() => oldest == null));
             for (int i = 0; i < 20; i++) s.Tap(p, KeyCode.Z);
             // Nineteen steps back: the dots of the first three clicks stay.
             Assert.Equal(3, Game.Inked(Game.Painted(p)));

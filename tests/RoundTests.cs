@@ -8,6 +8,8 @@ using Xunit;
 
 public class RoundTests
 {
+    static Texture shown;
+
     static void Join(Session s, PlayerDomain p)
     {
         p.Click("Play");
@@ -144,6 +146,10 @@ public class RoundTests
             Assert.All(s.Players, p => Assert.Equal(key + 2, p.Run(() => Chat.SystemChat.WORDCROC)));
             s.Stroke(new[] { p1 }, p => "CrocPlane", 0.3f, 0.5f, 0.7f, 0.5f);
             Assert.True(s.Until(() => p2.Run(() => Game.Inked(Game.Art((Texture2D)CrocManager.singleton.Plane.GetComponent<MeshRenderer>().material.mainTexture))) > 30));
+            // Each sync loads into the one texture the plane shows.
+            p2.Run(() => { shown = CrocManager.singleton.Plane.GetComponent<MeshRenderer>().material.mainTexture; return 0; });
+            s.Run(1.2f);
+            Assert.True(p2.Run(() => ReferenceEquals(shown, CrocManager.singleton.Plane.GetComponent<MeshRenderer>().material.mainTexture)));
             s.Tap(p2, KeyCode.Return);
             p2.Type("KeyBoardChat", "wrong");
             s.Run(0.5f);
@@ -210,7 +216,7 @@ public class RoundTests
             Assert.True(s.Until(() => Text(p, "DiamondsText") == "2"));
             Assert.Empty(Text(p, "MSG"));
             Assert.Equal(7, p.Run(() => GameManager.singleton.myLikes));
-            // chatClient drops what is sent before it is connected, and its queue takes no line while it writes the first.
+            // chatClient drops what is sent before it is connected.
             System.Threading.Thread.Sleep(1000);
             Join(s, p);
             Assert.True(s.Until(() => Text(p, "FriendListText") == "bob"));

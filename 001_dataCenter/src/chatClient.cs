@@ -35,36 +35,53 @@ namespace dataCenter
                     this.tcpc.ReceiveTimeout = 30000;
 
                     nstream = this.tcpc.GetStream();
-                    serverConnected = true;
-                    System.IO.StreamReader sr = new System.IO.StreamReader(nstream, System.Text.Encoding.UTF8);
+                    Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
+                    string received = "";
                     string send;
                     string st2 = "";
-                    // The login line "1:userID:clan" is queued before the loop starts, so it is
-                    // always the first line written after connecting.
+                    // The login line "1:userID:clan" is queued before serverConnected lets the send
+                    // calls queue, so it is always the first line written after connecting.
                     this.listSend.Add("1:" + userID + ":" + clan);
+                    serverConnected = true;
 
 
                     while (true)
                     {
                         if (this.listSend.Count > 0)
                         {
-                            // Every queued line is written before the queue is cleared, and each
-                            // line ends with a newline so the server can read line by line.
-                            foreach (string s in this.listSend)
+                            // The queued lines are taken and the queue cleared under its lock, so a
+                            // line queued meanwhile waits for the next pass. Each line ends with a
+                            // newline so the server can read line by line.
+                            List<string> queued;
+                            lock (this.listSend)
+                            {
+                                queued = new List<string>(this.listSend);
+                                this.listSend.Clear();
+                            }
+                            foreach (string s in queued)
                             {
                                 Byte[] data = System.Text.Encoding.UTF8.GetBytes(s + Environment.NewLine);
                                 nstream.Write(data, 0, data.Length);
                                 nstream.Flush();
                             }
-
-                            this.listSend.Clear();
                         }
 
-                        // ReadLine is only attempted when bytes are already buffered. This keeps
-                        // the loop from blocking on a read, so queued sends still go out.
+                        // Only the bytes already arrived are read. This keeps the loop from
+                        // blocking on a read, so queued sends still go out; every whole line
+                        // received is handled, and a part line waits for its rest.
                         if (this.tcpc.Client.Available > 0)
                         {
-                            send = sr.ReadLine();
+                            Byte[] bytes = new Byte[this.tcpc.Client.Available];
+                            int count = nstream.Read(bytes, 0, bytes.Length);
+                            char[] chars = new char[decoder.GetCharCount(bytes, 0, count)];
+                            decoder.GetChars(bytes, 0, count, chars, 0);
+                            received += new string(chars);
+                        }
+                        string[] lines = received.Split('\n');
+                        received = lines[lines.Length - 1];
+                        for (int i = 0; i < lines.Length - 1; i++)
+                        {
+                            send = lines[i].TrimEnd('\r');
                             // Empty lines and a bare "$" are never delivered to listMessages.
                             if (send != getEmpty() && send.Length > 0 && send != "$")
                             {
@@ -72,7 +89,10 @@ namespace dataCenter
                             }
                             if (st2 != "")
                             {
-                                this.listMessages.Add(st2);
+                                lock (this.listMessages)
+                                {
+                                    this.listMessages.Add(st2);
+                                }
                                 st2 = "";
                             }
 
@@ -85,7 +105,10 @@ namespace dataCenter
                 {
                     // A connection or I/O failure is reported as a message prefixed "$5$:".
                     // Clearing serverConnected makes all later send calls drop their text.
-                    this.listMessages.Add("$5$:" + e.Message);
+                    lock (this.listMessages)
+                    {
+                        this.listMessages.Add("$5$:" + e.Message);
+                    }
                     this.serverConnected = false;
                 }
             };
@@ -102,7 +125,10 @@ namespace dataCenter
             // queued.
             if (serverConnected)
             {
-                this.listSend.Add(userIds + ":" + text);
+                lock (this.listSend)
+                {
+                    this.listSend.Add(userIds + ":" + text);
+                }
 
             }
         }
@@ -112,7 +138,10 @@ namespace dataCenter
             if (serverConnected)
             {
                 // For example, user "u1" sending "hi" to clan "A" queues "u1:^9^,A,hi".
-                this.listSend.Add(userIds + ":^9^," + clanName + "," + text);
+                lock (this.listSend)
+                {
+                    this.listSend.Add(userIds + ":^9^," + clanName + "," + text);
+                }
 
             }
         }
@@ -121,7 +150,10 @@ namespace dataCenter
         {
             if (serverConnected)
             {
-                this.listSend.Add(userIds + ":" + flag + "," + flagValue);
+                lock (this.listSend)
+                {
+                    this.listSend.Add(userIds + ":" + flag + "," + flagValue);
+                }
 
             }
         }
@@ -129,10 +161,14 @@ namespace dataCenter
 
         public List<string> getMessages()
         {
-            // The messages are copied and then cleared, so each one is returned by exactly one
-            // call.
-            List<string> temp = new List<string>(this.listMessages);
-            this.listMessages.Clear();
+            // The messages are copied and then cleared under their lock, so each one is returned by
+            // exactly one call.
+            List<string> temp;
+            lock (this.listMessages)
+            {
+                temp = new List<string>(this.listMessages);
+                this.listMessages.Clear();
+            }
             return temp;
         }
 

@@ -61,6 +61,7 @@ namespace dataCenter
             userAddLike = 41,
             admDepublicatePic = 42,
             admBanUser = 43,
+            admSetUserData = 44,
         }
 
 
@@ -82,7 +83,7 @@ namespace dataCenter
             dataSender owner;
             void removeFromOwner()
             {
-                owner.dtcnteqzer.Remove(this);
+                lock (owner.dtcnteqzer) owner.dtcnteqzer.Remove(this);
             }
             /// <summary>
             /// Aborts the polling thread. Any exception from Abort, such as on a thread that has
@@ -146,7 +147,22 @@ namespace dataCenter
         /// </summary>
         dtcnt_zehyivon connection;
         //init
+        /// <summary>
+        /// Changed and searched only under its own lock, since the polling threads search it while
+        /// the caller adds and removes entries.
+        /// </summary>
         public List<dtcntpdkay> dtcnteqzer = new List<dtcntpdkay>();
+
+        /// <summary>
+        /// The entry created with the calling polling thread.
+        /// </summary>
+        dtcntpdkay findOwnEntry()
+        {
+            lock (dtcnteqzer)
+            {
+                return dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+            }
+        }
 
         /// <summary>
         /// Separator-to-token pairs shared by coding and encoding.
@@ -215,7 +231,7 @@ namespace dataCenter
                 // The request runs on a second, inner thread while this outer thread polls the
                 // shared local every 50 ms. Close aborts only this outer thread, so the inner call
                 // still runs to its end after an overwrite.
-                string result = "NA";
+                string result = null;
                 // Request format is a five-character code, then '|', then ';'-separated arguments.
                 // Arguments are inserted as given, so a ';' or '|' inside them changes the field
                 // count unless coding was applied.
@@ -223,14 +239,13 @@ namespace dataCenter
                 while (true)
                 {
 
-                    // "NA" marks that no reply has arrived yet. The inner thread overwrites it
-                    // with the reply, so a reply that is itself exactly "NA" looks like no reply
-                    // and the loop keeps waiting.
-                    if (result != "NA")
+                    // null marks that no reply has arrived yet. The inner thread overwrites it
+                    // with the reply, which is never null, so any reply text ends the wait.
+                    if (result != null)
                     {
                         // Takes the entry created with this thread, so each reply lands on its
                         // own request even when several of one kind are pending.
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         // A reply counts as failure when it starts with "$3$;", "$0$;" or "$5$"
                         // (the last with no semicolon required) or is empty. Anything else,
@@ -270,27 +285,27 @@ namespace dataCenter
                 // Iterates over a ToList copy because the ForEach removes from dtcnteqzer, and a
                 // List cannot be changed while it is being enumerated. Each removed entry also has
                 // its polling thread aborted.
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.login) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.login) { x.Close(); dtcnteqzer.Remove(x); } });
             }
             // The entry must be in the list before the thread starts, since the polling thread
             // finds its entry by its own thread and First throws when none is present. It
             // starts in state 0, the dtcntyufzko value.
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.login, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.login, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void getTopPlayers(int maxResults, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // maxResults is sent as a decimal string and is not range-checked here.
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("57n1t|{0}", maxResults.ToString())))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -308,23 +323,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getTopPlayers) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getTopPlayers) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getTopPlayers, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getTopPlayers, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void getUserData(string userID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("8xl4i|{0}", userID)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -342,25 +357,25 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getUserData) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getUserData) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getUserData, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getUserData, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void setUserData(int diamondsDelta, int likesDelta, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // Both values are deltas rather than totals, and negative numbers are sent with
                 // their '-' sign.
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("788sw|{0};{1}", diamondsDelta.ToString(), likesDelta.ToString())))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -378,25 +393,25 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.setUserData) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.setUserData) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.setUserData, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.setUserData, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void uploadPic(string convertedBytes, string PicTheme, string picData, string picDate, int picLikes, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // Field order on the wire differs from the parameter order: theme, data, date and
                 // likes come first, and the converted bytes come last.
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("c059o|{0};{1};{2};{3};{4}", PicTheme, picData, picDate, picLikes.ToString(), convertedBytes)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -414,23 +429,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.uploadPic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.uploadPic) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.uploadPic, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.uploadPic, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void getPicsCount(string userID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("05c9o|{0}", userID)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -448,24 +463,24 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getPicsCount) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getPicsCount) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getPicsCount, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getPicsCount, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void getPic(string userID, int numDelta, bool byPOP, string picID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // byPOP is sent as "true" or "false" in lower case.
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("99x4y|{0};{1};{2};{3}", userID, numDelta.ToString(), byPOP ? "true" : "false", picID)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -483,9 +498,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getPic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getPic) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getPic, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getPic, 0, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -493,14 +508,14 @@ namespace dataCenter
         public void likePic(string ownerID, string picID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("x99ym|{0};{1}", ownerID, picID)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -518,9 +533,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.likePic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.likePic) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.likePic, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.likePic, 0, onSuccess, onError, thread));
             thread.Start();
         }
         /// <summary>
@@ -537,15 +552,15 @@ namespace dataCenter
         public void changeInfo(paramsFlags paramFlag, string paramValue, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // The flag is sent as its number (1–4), followed by the new value.
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("x12yg|{0};{1}", ((int)paramFlag).ToString(), paramValue)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -563,9 +578,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.changeInfo) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.changeInfo) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.changeInfo, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.changeInfo, 0, onSuccess, onError, thread));
             thread.Start();
         }
        
@@ -573,14 +588,14 @@ namespace dataCenter
         public void deletePic(string picID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("g19ag|{0}", picID)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -598,23 +613,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.deletePic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.deletePic) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.deletePic, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.deletePic, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void publicatePic(string picID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("n39ga|{0}", picID)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -632,23 +647,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.publicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.publicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.publicatePic, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.publicatePic, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void depublicatePic(string picID, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("l2uyt|{0}", picID)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -666,9 +681,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.depublicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.depublicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.depublicatePic, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.depublicatePic, 0, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -677,15 +692,15 @@ namespace dataCenter
         public void getGalleryPic(int delta, bool byPOP, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // delta is sent as a decimal string, and byPOP as "true" or "false".
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("iuq14|{0};{1}", delta.ToString(), byPOP ? "true" : "false")))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -703,9 +718,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getGalleryPic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getGalleryPic) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getGalleryPic, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getGalleryPic, 0, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -713,14 +728,14 @@ namespace dataCenter
         public void checkIfClanExists(string clanName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ygq12|{0}", clanName)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -738,25 +753,25 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.checkIfClanExists) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.checkIfClanExists) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.checkIfClanExists, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.checkIfClanExists, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void createClan(string clanName, string clanSecretKey, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // Name and secret key go as two ';'-separated fields, so neither may hold an
                 // unescaped ';'.
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ywe22|{0};{1}", clanName, clanSecretKey)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -774,24 +789,24 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.createClan) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.createClan) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.createClan, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.createClan, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void joinClan(string clanName, string clanSecretKey, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // Same field layout as createClan: the clan name, then the secret key.
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("vve28|{0};{1}", clanName, clanSecretKey)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -809,23 +824,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.joinClan) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.joinClan) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.joinClan, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.joinClan, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void quitClan(string clanName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("pow94|{0}", clanName)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -843,23 +858,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.quitClan) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.quitClan) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.quitClan, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.quitClan, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void getUserIdByName(string userDisplayName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjaw2|{0}", userDisplayName)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -877,23 +892,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getUserIdByName) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getUserIdByName) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getUserIdByName, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getUserIdByName, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void forceQuitClan(string userId, string clanName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("iipot|{0};{1}", userId, clanName)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -911,23 +926,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.forceQuitClan) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.forceQuitClan) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.forceQuitClan, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.forceQuitClan, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void friendRequest(string friendUserId, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("cxcqm|{0}", friendUserId)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -945,23 +960,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.friendRequest) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.friendRequest) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.friendRequest, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.friendRequest, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void deleteFriend(string friendUserId, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("tttrz|{0}", friendUserId)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -979,23 +994,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.deleteFriend) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.deleteFriend) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.deleteFriend, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.deleteFriend, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void getFriends(string userId, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("hhgap|{0}", userId)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1013,23 +1028,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getFriends) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getFriends) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getFriends, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getFriends, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void getClanCreator(string clanName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("bbnre|{0}", clanName)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1047,9 +1062,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanCreator) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanCreator) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanCreator, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanCreator, 0, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -1057,14 +1072,14 @@ namespace dataCenter
         public void checkIfFriend(string userIdToCheck, string userIdWhereCheck, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjhqr|{0};{1}", userIdToCheck, userIdWhereCheck)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1082,23 +1097,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.checkIfFriend) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.checkIfFriend) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.checkIfFriend, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.checkIfFriend, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void friendRequestAccept(string userIdWhoCall, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("vbbew|{0}", userIdWhoCall)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1116,9 +1131,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.friendRequestAccept) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.friendRequestAccept) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.friendRequestAccept, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.friendRequestAccept, 0, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -1126,14 +1141,14 @@ namespace dataCenter
         public void getClanRating(string clanName, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjhgq|{0}", clanName)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1151,24 +1166,24 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanRating) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanRating) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanRating, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanRating, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void getClanPlayers(string clanName, bool getPlayersNames, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // getPlayersNames is sent as "true" or "false".
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ghfdp|{0};{1}", clanName, getPlayersNames?"true":"false")))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1186,23 +1201,23 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanPlayers) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanPlayers) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanPlayers, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanPlayers, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void getTopClans(int maxResults, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("gggdd|{0}", maxResults.ToString())))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1220,9 +1235,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getTopClans) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getTopClans) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getTopClans, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getTopClans, 0, onSuccess, onError, thread));
             thread.Start();
         }
         
@@ -1230,15 +1245,15 @@ namespace dataCenter
         public void userAddLike(string userId, bool LikeOrDislike, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // true is sent as "+1" and false as "-1".
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ghtaa|{0};{1}", userId, LikeOrDislike?"+1":"-1")))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1256,25 +1271,25 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.userAddLike) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.userAddLike) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.userAddLike, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.userAddLike, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void admDltFrmGllr(string userId, string PicId, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // Registered under commands.admDepublicatePic, so overwriteCommand cancels pending
                 // requests of that id.
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("bbgtq|{0};{1}", userId, PicId)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1292,24 +1307,24 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admDepublicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admDepublicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admDepublicatePic, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admDepublicatePic, 0, onSuccess, onError, thread));
             thread.Start();
         }
         //API
         public void admBnUsr(string userId, bool bnSt, int bnDs, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // The ban flag is sent as "1" or "0", and bnDs as a decimal string.
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjkre|{0};{1};{2}", userId, (bnSt)?"1":"0", bnDs.ToString())))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1327,30 +1342,29 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admBanUser) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admBanUser) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admBanUser, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admBanUser, 0, onSuccess, onError, thread));
             thread.Start();
         }
 
         /// <summary>
-        /// Pending entries for this call are tracked under commands.admBanUser, the same id that
-        /// admBnUsr uses. Overwriting with either method therefore cancels pending requests of
-        /// both.
+        /// Pending entries for this call are tracked under commands.admSetUserData, so overwriting
+        /// cancels only pending requests of this call.
         /// </summary>
         public void admSetUsrDt(string userId, Action<string> onSuccess = null, Action<string> onError = null, bool overwriteCommand = false)
         {
             var thread = new Thread(new ThreadStart(() => {
-                string result = "NA";
+                string result = null;
                 // The request ends with a trailing ';' after the user id, which leaves an empty
                 // last field.
                 new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("hhgzq|{0};", userId)))).Start();
                 while (true)
                 {
 
-                    if (result != "NA")
+                    if (result != null)
                     {
-                        var task = dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                        var task = findOwnEntry();
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
@@ -1368,9 +1382,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admBanUser) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admSetUserData) { x.Close(); dtcnteqzer.Remove(x); } });
             }
-            dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admBanUser, 0, onSuccess, onError, thread));
+            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admSetUserData, 0, onSuccess, onError, thread));
             thread.Start();
         }
 

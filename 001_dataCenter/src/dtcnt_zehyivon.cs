@@ -26,10 +26,11 @@ namespace dataCenter
             // becomes "ping|0;0".
             test += "|" + partA + ";" + partB;
             string fromServr = "";
+            TcpClient tcpc = null;
 
             try
             {
-                TcpClient tcpc = new TcpClient(host, port);
+                tcpc = new TcpClient(host, port);
                 tcpc.SendTimeout = 30000;
                 tcpc.ReceiveTimeout = 30000;
                 NetworkStream nstream = tcpc.GetStream();
@@ -51,6 +52,11 @@ namespace dataCenter
             catch (Exception e)
             {
                 fromServr = "$5$";
+                // A failed write or read leaves the client open, so it is closed here.
+                if (tcpc != null)
+                {
+                    tcpc.Close();
+                }
             }
 
 
@@ -64,11 +70,11 @@ namespace dataCenter
 
         /// <summary>
         /// The request runs on its own thread, and this call blocks the caller by polling every 50
-        /// ms. It returns once the result replaces the "NA" placeholder.
+        /// ms. It returns once the result replaces the null placeholder, which no reply can equal.
         /// </summary>
         public string dtcntnuhxi(string command)
         {
-            string res = "NA";
+            string res = null;
 
             ThreadStart thread = delegate
             {
@@ -77,7 +83,7 @@ namespace dataCenter
             };
             new Thread(thread).Start();
 
-            while (res == "NA")
+            while (res == null)
             {
                 Thread.Sleep(50);
             }

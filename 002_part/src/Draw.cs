@@ -330,6 +330,8 @@ public class Draw : MonoBehaviour {
                             case BrushType.Bomb:
 		{
                                 Bomb(true);
+                                // One wipe a press: the held button does not wipe again.
+                                isDraw = false;
                             break;
                             }
 						case BrushType.Voiting:{
@@ -357,6 +359,7 @@ public class Draw : MonoBehaviour {
 								case BrushType.Pen:
 								{
 									DrawLine(pixelUVOld, pixelUV);
+									wantUpdateText = true;
 									break;
 								}
 							}
@@ -550,13 +553,13 @@ public class Draw : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Runs on the other clients. It replaces textureNew with the decoded PNG and shows it on plane
-	/// pos. LoadImage may resize the texture to the size of the PNG.
+	/// Runs on the other clients. It loads the decoded PNG into textureNew, made at the first call,
+	/// and shows it on plane pos. LoadImage may resize the texture to the size of the PNG.
 	/// </summary>
 	[PunRPC]
 	void syncPics(int pos,byte[] receivedByte)
 	{
-		Texture2D texture1= new Texture2D (sizeX, sizeY, TextureFormat.RGB24, false);
+		Texture2D texture1= textureNew != null ? textureNew : new Texture2D (sizeX, sizeY, TextureFormat.RGB24, false);
 		texture1.filterMode = FilterMode.Point;
 		texture1.LoadImage(receivedByte);
 		textureNew = texture1;
@@ -565,7 +568,7 @@ public class Draw : MonoBehaviour {
 	[PunRPC]
 	void syncCroc(byte[] receivedByte)
 	{
-		Texture2D texture1= new Texture2D (sizeX, sizeY, TextureFormat.RGB24, false);
+		Texture2D texture1= textureNew != null ? textureNew : new Texture2D (sizeX, sizeY, TextureFormat.RGB24, false);
 		texture1.filterMode = FilterMode.Point;
 		texture1.LoadImage(receivedByte);
 		textureNew = texture1;
@@ -595,6 +598,7 @@ public class Draw : MonoBehaviour {
  		{
              for(int i = history_id; i > 0; i--)
              {
+                 Destroy(savedTextures[savedTextures.Count - i]);
                  savedTextures.RemoveAt(savedTextures.Count - i);
              }
              savedTextures.Add(newTexture);
@@ -608,6 +612,7 @@ public class Draw : MonoBehaviour {
         // is reset to 0 just after this, so the trim never shifts the current position.
         if(savedTextures.Count > 20)
         {
+            Destroy(savedTextures[0]);
             savedTextures.RemoveAt(0);
         }
 
@@ -695,6 +700,7 @@ public class Draw : MonoBehaviour {
         // the list cleared just after.
         history_id = 0;
         textureNew.Apply();
+        savedTextures.ForEach(Destroy);
         savedTextures.Clear();
         SaveImage();
         if(s)
@@ -707,7 +713,7 @@ public class Draw : MonoBehaviour {
     private bool wentOutside;
 
     /// <summary>
-    /// Previews a straight line with 200 samples taken at t = 0.01 * i, so t runs from 0 to 1.99.
+    /// Previews a straight line with 200 samples taken at t = i / 199, so t runs from 0 to 1.
     /// Each new pixel is stored before it is painted, so the next frame can restore it.
     /// </summary>
     void Draw_Line()
@@ -716,7 +722,7 @@ public class Draw : MonoBehaviour {
         {
             Vector2 v2;
             v2 = new Vector2();
-            v2 = Vector2.Lerp(First_Pos, Last_Pos, 0.01f * i);
+            v2 = Vector2.Lerp(First_Pos, Last_Pos, i / 199f);
             if (Points.Count > 0)
             {
                 // Consecutive samples that land on the same pixel are stored only once, since

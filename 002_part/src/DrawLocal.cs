@@ -298,6 +298,8 @@ public class DrawLocal : MonoBehaviour
 
 						case BrushType.Bomb:
 							Bomb(true);
+							// One wipe a press: the held button does not wipe again.
+							isDraw = false;
 							break;
 
 						default:
@@ -308,6 +310,7 @@ public class DrawLocal : MonoBehaviour
 					{
 						case BrushType.Pen:
 							DrawLine(pixelUVOld, pixelUV);
+							wantUpdateText = true;
 
 							break;
 						default:
@@ -405,6 +408,7 @@ public class DrawLocal : MonoBehaviour
 		history_id = 0;
 		textureNew.Apply();
 
+		savedTextures.ForEach(Destroy);
 		savedTextures.Clear();
 		SaveImage();
 
@@ -527,6 +531,7 @@ public class DrawLocal : MonoBehaviour
 			txt2D.SetPixels32(_pixels);
 			txt2D.Apply();
 
+			savedTextures.ForEach(Destroy);
 			savedTextures.Clear();
 			savedTextures.Add(txt2D);
 			savedTextures.Add(myTexture2D);
@@ -539,7 +544,7 @@ public class DrawLocal : MonoBehaviour
 
 		// Caps history at 13 snapshots by discarding the oldest, so at most 12 undo steps remain
 		// available.
-		if (savedTextures.Count > 13) savedTextures.RemoveAt(0);
+		if (savedTextures.Count > 13) { Destroy(savedTextures[0]); savedTextures.RemoveAt(0); }
 		history_id = 0;
 	}
 
@@ -608,6 +613,7 @@ public class DrawLocal : MonoBehaviour
 		history_id = 0;
 		textureNew.Apply();
 
+		savedTextures.ForEach(Destroy);
 		savedTextures.Clear();
 		SaveImage();
 

@@ -31,7 +31,7 @@ public class UGUILocalizeM2H : MonoBehaviour
     public void Localize()
     {
         Text label = base.GetComponent<Text>();
-        Texture label2 = base.GetComponent<Texture>();
+        RawImage label2 = base.GetComponent<RawImage>();
         // An empty key clears the label without a lookup; an empty sheet falls back to the
         // one-argument Language.Get.
         string text = string.IsNullOrEmpty(this.key)? string.Empty : !string.IsNullOrEmpty(this.sheet)?Language.Get(this.key, this.sheet): Language.Get(this.key);

@@ -326,10 +326,11 @@ namespace UnityEngine
             GameObject go = o as GameObject;
             if (go == null)
             {
-                Component c = (Component)o;
+                // A component leaves its object; an asset such as a texture is only marked.
+                Component c = o as Component;
                 if (c is MonoBehaviour mb && mb.Live) mb.Call("OnDisable");
-                c.destroyed = true;
-                c.gameObject.components.Remove(c);
+                o.destroyed = true;
+                if (c != null) c.gameObject.components.Remove(c);
                 return;
             }
             foreach (Transform child in go.transform.Children.ToList()) DestroyNow(child.gameObject);

@@ -34,6 +34,7 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour { public Color color = Color.white; }
     public class Text : Graphic { public string text = ""; }
     public class Image : Graphic { public Sprite sprite; }
+    public class RawImage : Graphic { }
 
     public class Selectable : Behaviour
     {
