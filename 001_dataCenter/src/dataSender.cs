@@ -145,7 +145,7 @@ namespace dataCenter
         /// Shared by all requests. Each request's inner thread calls it concurrently with the
         /// others.
         /// </summary>
-        dtcnt_zehyivon connection;
+        serverConnection connection;
         //init
         /// <summary>
         /// Changed and searched only under its own lock, since the polling threads search it while
@@ -175,7 +175,7 @@ namespace dataCenter
         /// </summary>
         public dataSender(string IPRaw, int portRaw)
         {
-            connection = new dtcnt_zehyivon(IPRaw, portRaw);
+            connection = new serverConnection(IPRaw, portRaw);
 
             // The pairs are applied in list order. None of the replacement tokens contains any of
             // the key characters, so the order of replacement does not change the result.
@@ -235,7 +235,7 @@ namespace dataCenter
                 // Request format is a five-character code, then '|', then ';'-separated arguments.
                 // Arguments are inserted as given, so a ';' or '|' inside them changes the field
                 // count unless coding was applied.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("eb1y0|{0};{1};{2};{3}", ID, username, password, version)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("eb1y0|{0};{1};{2};{3}", ID, username, password, version)))).Start();
                 while (true)
                 {
 
@@ -263,8 +263,8 @@ namespace dataCenter
                             // or the index 3 split throws. Fields 0 and 3 are kept on the
                             // connection, and the callback text is cut to fields 0–2. For example,
                             // "a;b;c;d" stores "a" and "d" and passes "a;b;c".
-                            connection.dtcnt_sgvtvzgw = result.Split(';')[0];
-                            connection.dtcnt_kvenymyf = result.Split(';')[3];
+                            connection.userId = result.Split(';')[0];
+                            connection.session = result.Split(';')[3];
                             // Rebuilt from the first three fields only. Anything after field 3 is
                             // dropped from the callback text.
                             result = result.Split(';')[0] + ";" + result.Split(';')[1] + ";" + result.Split(';')[2];
@@ -299,7 +299,7 @@ namespace dataCenter
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
                 // maxResults is sent as a decimal string and is not range-checked here.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("57n1t|{0}", maxResults.ToString())))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("57n1t|{0}", maxResults.ToString())))).Start();
                 while (true)
                 {
 
@@ -333,7 +333,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("8xl4i|{0}", userID)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("8xl4i|{0}", userID)))).Start();
                 while (true)
                 {
 
@@ -369,7 +369,7 @@ namespace dataCenter
                 string result = null;
                 // Both values are deltas rather than totals, and negative numbers are sent with
                 // their '-' sign.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("788sw|{0};{1}", diamondsDelta.ToString(), likesDelta.ToString())))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("788sw|{0};{1}", diamondsDelta.ToString(), likesDelta.ToString())))).Start();
                 while (true)
                 {
 
@@ -405,7 +405,7 @@ namespace dataCenter
                 string result = null;
                 // Field order on the wire differs from the parameter order: theme, data, date and
                 // likes come first, and the converted bytes come last.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("c059o|{0};{1};{2};{3};{4}", PicTheme, picData, picDate, picLikes.ToString(), convertedBytes)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("c059o|{0};{1};{2};{3};{4}", PicTheme, picData, picDate, picLikes.ToString(), convertedBytes)))).Start();
                 while (true)
                 {
 
@@ -439,7 +439,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("05c9o|{0}", userID)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("05c9o|{0}", userID)))).Start();
                 while (true)
                 {
 
@@ -474,7 +474,7 @@ namespace dataCenter
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
                 // byPOP is sent as "true" or "false" in lower case.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("99x4y|{0};{1};{2};{3}", userID, numDelta.ToString(), byPOP ? "true" : "false", picID)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("99x4y|{0};{1};{2};{3}", userID, numDelta.ToString(), byPOP ? "true" : "false", picID)))).Start();
                 while (true)
                 {
 
@@ -509,7 +509,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("x99ym|{0};{1}", ownerID, picID)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("x99ym|{0};{1}", ownerID, picID)))).Start();
                 while (true)
                 {
 
@@ -554,7 +554,7 @@ namespace dataCenter
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
                 // The flag is sent as its number (1–4), followed by the new value.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("x12yg|{0};{1}", ((int)paramFlag).ToString(), paramValue)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("x12yg|{0};{1}", ((int)paramFlag).ToString(), paramValue)))).Start();
                 while (true)
                 {
 
@@ -589,7 +589,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("g19ag|{0}", picID)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("g19ag|{0}", picID)))).Start();
                 while (true)
                 {
 
@@ -623,7 +623,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("n39ga|{0}", picID)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("n39ga|{0}", picID)))).Start();
                 while (true)
                 {
 
@@ -657,7 +657,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("l2uyt|{0}", picID)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("l2uyt|{0}", picID)))).Start();
                 while (true)
                 {
 
@@ -694,7 +694,7 @@ namespace dataCenter
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
                 // delta is sent as a decimal string, and byPOP as "true" or "false".
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("iuq14|{0};{1}", delta.ToString(), byPOP ? "true" : "false")))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("iuq14|{0};{1}", delta.ToString(), byPOP ? "true" : "false")))).Start();
                 while (true)
                 {
 
@@ -729,7 +729,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ygq12|{0}", clanName)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("ygq12|{0}", clanName)))).Start();
                 while (true)
                 {
 
@@ -765,7 +765,7 @@ namespace dataCenter
                 string result = null;
                 // Name and secret key go as two ';'-separated fields, so neither may hold an
                 // unescaped ';'.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ywe22|{0};{1}", clanName, clanSecretKey)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("ywe22|{0};{1}", clanName, clanSecretKey)))).Start();
                 while (true)
                 {
 
@@ -800,7 +800,7 @@ namespace dataCenter
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
                 // Same field layout as createClan: the clan name, then the secret key.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("vve28|{0};{1}", clanName, clanSecretKey)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("vve28|{0};{1}", clanName, clanSecretKey)))).Start();
                 while (true)
                 {
 
@@ -834,7 +834,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("pow94|{0}", clanName)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("pow94|{0}", clanName)))).Start();
                 while (true)
                 {
 
@@ -868,7 +868,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjaw2|{0}", userDisplayName)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("jjaw2|{0}", userDisplayName)))).Start();
                 while (true)
                 {
 
@@ -902,7 +902,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("iipot|{0};{1}", userId, clanName)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("iipot|{0};{1}", userId, clanName)))).Start();
                 while (true)
                 {
 
@@ -936,7 +936,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("cxcqm|{0}", friendUserId)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("cxcqm|{0}", friendUserId)))).Start();
                 while (true)
                 {
 
@@ -970,7 +970,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("tttrz|{0}", friendUserId)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("tttrz|{0}", friendUserId)))).Start();
                 while (true)
                 {
 
@@ -1004,7 +1004,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("hhgap|{0}", userId)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("hhgap|{0}", userId)))).Start();
                 while (true)
                 {
 
@@ -1038,7 +1038,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("bbnre|{0}", clanName)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("bbnre|{0}", clanName)))).Start();
                 while (true)
                 {
 
@@ -1073,7 +1073,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjhqr|{0};{1}", userIdToCheck, userIdWhereCheck)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("jjhqr|{0};{1}", userIdToCheck, userIdWhereCheck)))).Start();
                 while (true)
                 {
 
@@ -1107,7 +1107,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("vbbew|{0}", userIdWhoCall)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("vbbew|{0}", userIdWhoCall)))).Start();
                 while (true)
                 {
 
@@ -1142,7 +1142,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjhgq|{0}", clanName)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("jjhgq|{0}", clanName)))).Start();
                 while (true)
                 {
 
@@ -1177,7 +1177,7 @@ namespace dataCenter
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
                 // getPlayersNames is sent as "true" or "false".
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ghfdp|{0};{1}", clanName, getPlayersNames?"true":"false")))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("ghfdp|{0};{1}", clanName, getPlayersNames?"true":"false")))).Start();
                 while (true)
                 {
 
@@ -1211,7 +1211,7 @@ namespace dataCenter
         {
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("gggdd|{0}", maxResults.ToString())))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("gggdd|{0}", maxResults.ToString())))).Start();
                 while (true)
                 {
 
@@ -1247,7 +1247,7 @@ namespace dataCenter
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
                 // true is sent as "+1" and false as "-1".
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("ghtaa|{0};{1}", userId, LikeOrDislike?"+1":"-1")))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("ghtaa|{0};{1}", userId, LikeOrDislike?"+1":"-1")))).Start();
                 while (true)
                 {
 
@@ -1283,7 +1283,7 @@ namespace dataCenter
                 string result = null;
                 // Registered under commands.admDepublicatePic, so overwriteCommand cancels pending
                 // requests of that id.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("bbgtq|{0};{1}", userId, PicId)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("bbgtq|{0};{1}", userId, PicId)))).Start();
                 while (true)
                 {
 
@@ -1318,7 +1318,7 @@ namespace dataCenter
             var thread = new Thread(new ThreadStart(() => {
                 string result = null;
                 // The ban flag is sent as "1" or "0", and bnDs as a decimal string.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("jjkre|{0};{1};{2}", userId, (bnSt)?"1":"0", bnDs.ToString())))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("jjkre|{0};{1};{2}", userId, (bnSt)?"1":"0", bnDs.ToString())))).Start();
                 while (true)
                 {
 
@@ -1358,7 +1358,7 @@ namespace dataCenter
                 string result = null;
                 // The request ends with a trailing ';' after the user id, which leaves an empty
                 // last field.
-                new Thread(new ThreadStart(() => result = connection.dtcntnuhxi(string.Format("hhgzq|{0};", userId)))).Start();
+                new Thread(new ThreadStart(() => result = connection.send(string.Format("hhgzq|{0};", userId)))).Start();
                 while (true)
                 {
 

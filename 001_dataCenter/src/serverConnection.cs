@@ -6,26 +6,26 @@ using System.Threading;
 
 namespace dataCenter
 {
-    class dtcnt_zehyivon
+    class serverConnection
     {
-        public string dtcnt_cukvgwtz = "";
-        public int dtcnt_jpnztjbt = 0;
-        public string dtcnt_sgvtvzgw = "0";
-        public string dtcnt_kvenymyf = "0";
+        public string host = "";
+        public int port = 0;
+        public string userId = "0";
+        public string session = "0";
 
-        public dtcnt_zehyivon(string host, int port)
+        public serverConnection(string host, int port)
         {
-            this.dtcnt_cukvgwtz = host;
-            this.dtcnt_jpnztjbt = port;
+            this.host = host;
+            this.port = port;
 
         }
         private string sendRequest(string command, string host, int port, string partA, string partB)
         {
-            string test = command;
+            string request = command;
             // The request line has the form command|partA;partB; with the default fields, "ping"
             // becomes "ping|0;0".
-            test += "|" + partA + ";" + partB;
-            string fromServr = "";
+            request += "|" + partA + ";" + partB;
+            string reply = "";
             TcpClient tcpc = null;
 
             try
@@ -35,15 +35,14 @@ namespace dataCenter
                 tcpc.ReceiveTimeout = 30000;
                 NetworkStream nstream = tcpc.GetStream();
 
-                Byte[] data = System.Text.Encoding.UTF8.GetBytes(test + Environment.NewLine);
+                Byte[] data = System.Text.Encoding.UTF8.GetBytes(request + Environment.NewLine);
                 nstream.Write(data, 0, data.Length);
                 nstream.Flush();
 
                 System.IO.StreamReader sr = new System.IO.StreamReader(nstream, System.Text.Encoding.UTF8);
-                string st2 = sr.ReadLine();
                 // ReadLine returns null when the server closes without sending a line. Both that
                 // case and any exception yield "$5$", so callers see a single failure code.
-                fromServr = st2 ?? "$5$";
+                reply = sr.ReadLine() ?? "$5$";
 
                 nstream.Close();
                 tcpc.Close();
@@ -51,7 +50,7 @@ namespace dataCenter
             }
             catch (Exception e)
             {
-                fromServr = "$5$";
+                reply = "$5$";
                 // A failed write or read leaves the client open, so it is closed here.
                 if (tcpc != null)
                 {
@@ -60,25 +59,20 @@ namespace dataCenter
             }
 
 
-            return fromServr.Trim();
-        }
-
-        private string getEmpty()
-        {
-            return "";
+            return reply.Trim();
         }
 
         /// <summary>
         /// The request runs on its own thread, and this call blocks the caller by polling every 50
         /// ms. It returns once the result replaces the null placeholder, which no reply can equal.
         /// </summary>
-        public string dtcntnuhxi(string command)
+        public string send(string command)
         {
             string res = null;
 
             ThreadStart thread = delegate
             {
-                res = sendRequest(command, dtcnt_cukvgwtz, dtcnt_jpnztjbt, dtcnt_sgvtvzgw, dtcnt_kvenymyf);
+                res = sendRequest(command, host, port, userId, session);
 
             };
             new Thread(thread).Start();
