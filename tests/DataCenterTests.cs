@@ -44,19 +44,19 @@ public class DataCenterHarness : IDisposable
         return result;
     }
 
-    // Hands each finished entry (state 1 or -1) to the handler with that key, until done().
+    // Hands each finished entry (state success or failure) to the handler with that key, until done().
     // The state is set just before the reply text, so an entry counts as finished once its text is
     // set or its state was already set one poll earlier; handlers run when none is pending.
     protected static void Pump(dataSender ds, Func<bool> done)
     {
-        var seen = new HashSet<dataSender.dtcntpdkay>();
+        var seen = new HashSet<dataSender.pendingRequest>();
         WaitUntil(() =>
         {
-            var entries = ds.dtcnteqzer.ToList();
-            if (entries.All(e => e.dtcntfonlw != 0 && (e.dtcntdvcsv != "" || seen.Contains(e))))
+            var entries = ds.pendingRequests.ToList();
+            if (entries.All(e => e.state != (int)dataSender.requestState.pending && (e.result != "" || seen.Contains(e))))
                 foreach (var e in entries)
-                    e.dtcntydyrm.First(h => h.Key == e.dtcntfonlw).Value(e.dtcntdvcsv);
-            seen.UnionWith(entries.Where(e => e.dtcntfonlw != 0));
+                    e.handlers.First(h => h.Key == e.state).Value(e.result);
+            seen.UnionWith(entries.Where(e => e.state != (int)dataSender.requestState.pending));
             return done();
         });
     }
@@ -242,7 +242,7 @@ public class DataCenterTests : DataCenterHarness
         ds.getTopPlayers(5, r => ran.Add("second " + r), r => ran.Add("second failed " + r), true);
         Pump(ds, () => ran.Count > 0);
         Assert.Equal(new[] { "second 1,ann,0" }, ran);
-        Assert.Empty(ds.dtcnteqzer);
+        Assert.Empty(ds.pendingRequests);
     }
 
     [Fact]

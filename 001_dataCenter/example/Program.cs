@@ -40,7 +40,7 @@ class Program
     }
 
     // Sends one request, then does what a caller's loop does: hands each finished entry
-    // (state 1 or -1) to its handler for that state, until this request's handler has run.
+    // (state success or failure) to its handler for that state, until this request's handler has run.
     static string Call(string name, Action<Action<string>, Action<string>> send)
     {
         string reply = null;
@@ -50,8 +50,8 @@ class Program
         {
             Thread.Sleep(20);
             // The reply text is stored just after the state, so both are awaited.
-            foreach (var entry in sender.dtcnteqzer.ToList().Where(e => e.dtcntfonlw != 0 && e.dtcntdvcsv != ""))
-                entry.dtcntydyrm.First(h => h.Key == entry.dtcntfonlw).Value(entry.dtcntdvcsv);
+            foreach (var entry in sender.pendingRequests.ToList().Where(e => e.state != (int)dataSender.requestState.pending && e.result != ""))
+                entry.handlers.First(h => h.Key == entry.state).Value(entry.result);
         }
         Console.WriteLine(name + (failed ? " failed: " : ": ") + (reply ?? "no reply"));
         return failed ? null : reply;

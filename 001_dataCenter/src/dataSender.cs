@@ -66,24 +66,23 @@ namespace dataCenter
 
 
         /// <summary>
-        /// One pending request. dtcntywcrm is its command id, dtcntfonlw its state (0 pending, 1
-        /// success, -1 failure, per dtcntjjnnt), dtcntdvcsv the reply text, and dtcntydyrm the
-        /// handlers keyed by the state they belong to.
+        /// One pending request: its command id, its state (a requestState value), the reply text,
+        /// and the handlers keyed by the state they belong to.
         /// </summary>
-        public class dtcntpdkay
+        public class pendingRequest
         {
-            public int dtcntfonlw = 0;
+            public int state = 0;
             /// <summary>
             /// At most two handlers are ever added, one for each final state, and each is found by
             /// its key.
             /// </summary>
-            public HashSet<KeyValuePair<int, Action<string>>> dtcntydyrm = new HashSet<KeyValuePair<int, Action<string>>>();
-            public int dtcntywcrm = 0;
-            public string dtcntdvcsv = "";
+            public HashSet<KeyValuePair<int, Action<string>>> handlers = new HashSet<KeyValuePair<int, Action<string>>>();
+            public int commandId = 0;
+            public string result = "";
             dataSender owner;
             void removeFromOwner()
             {
-                lock (owner.dtcnteqzer) owner.dtcnteqzer.Remove(this);
+                lock (owner.pendingRequests) owner.pendingRequests.Remove(this);
             }
             /// <summary>
             /// Aborts the polling thread. Any exception from Abort, such as on a thread that has
@@ -101,17 +100,17 @@ namespace dataCenter
 
                 }
             }
-            public dtcntpdkay(dataSender inOwner, int inCommandId, int inState, Action<string> inOnSuccess, Action<string> inOnError, Thread inRunningthread)
+            public pendingRequest(dataSender inOwner, int inCommandId, int inState, Action<string> inOnSuccess, Action<string> inOnError, Thread inRunningthread)
             {
                 owner = inOwner;
-                dtcntywcrm = inCommandId;
-                dtcntfonlw = inState;
+                commandId = inCommandId;
+                state = inState;
 
                 runningThread = inRunningthread;
 
-                // Key 1 matches dtcntjjnnt.dtcntpmlpku. The handler calls the user's success
-                // callback, if there is one, and then drops this entry from the owner's list.
-                dtcntydyrm.Add(new KeyValuePair<int, Action<string>>(1, (resultStr) =>
+                // The success handler calls the user's success callback, if there is one, and
+                // then drops this entry from the owner's list.
+                handlers.Add(new KeyValuePair<int, Action<string>>((int)requestState.success, (resultStr) =>
                 {
                     if (inOnSuccess != null)
                     {
@@ -121,9 +120,9 @@ namespace dataCenter
                     // is listed.
                     removeFromOwner();
                 }));
-                // Key -1 matches dtcntjjnnt.dtcntvqwmrv. The error callback runs first, and the
-                // entry is then removed, just as on success.
-                dtcntydyrm.Add(new KeyValuePair<int, Action<string>>(-1, (resultStr) =>
+                // On failure the error callback runs first, and the entry is then removed, just
+                // as on success.
+                handlers.Add(new KeyValuePair<int, Action<string>>((int)requestState.failure, (resultStr) =>
                 {
                     if (inOnError != null)
                     {
@@ -151,16 +150,16 @@ namespace dataCenter
         /// Changed and searched only under its own lock, since the polling threads search it while
         /// the caller adds and removes entries.
         /// </summary>
-        public List<dtcntpdkay> dtcnteqzer = new List<dtcntpdkay>();
+        public List<pendingRequest> pendingRequests = new List<pendingRequest>();
 
         /// <summary>
         /// The entry created with the calling polling thread.
         /// </summary>
-        dtcntpdkay findOwnEntry()
+        pendingRequest findOwnEntry()
         {
-            lock (dtcnteqzer)
+            lock (pendingRequests)
             {
-                return dtcnteqzer.First(x => x.runningThread == Thread.CurrentThread);
+                return pendingRequests.First(x => x.runningThread == Thread.CurrentThread);
             }
         }
 
@@ -214,14 +213,14 @@ namespace dataCenter
             return result;
         }
         /// <summary>
-        /// State values for dtcntfonlw. They must stay equal to the keys 1 and -1 used in
-        /// dtcntydyrm, and 0 is the starting state given in every call.
+        /// State values for state, also the keys used in handlers; pending is the starting state
+        /// given in every call.
         /// </summary>
-        public enum dtcntjjnnt : int
+        public enum requestState : int
         {
-            dtcntyufzko = 0,
-            dtcntpmlpku = 1,
-            dtcntvqwmrv = -1,
+            pending = 0,
+            success = 1,
+            failure = -1,
         }
 
         //API
@@ -254,11 +253,11 @@ namespace dataCenter
                         {
                             // Marks the entry failed. The connection fields below are left
                             // unchanged on failure.
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                             // A successful login reply needs at least four ';'-separated fields,
                             // or the index 3 split throws. Fields 0 and 3 are kept on the
                             // connection, and the callback text is cut to fields 0–2. For example,
@@ -272,7 +271,7 @@ namespace dataCenter
                         // The reply text is stored for the state set just above, and the outer
                         // thread then ends. Nothing in this method calls the success or error
                         // handler itself.
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -282,15 +281,15 @@ namespace dataCenter
             // one is queued, so only the newest of that kind remains.
             if (overwriteCommand)
             {
-                // Iterates over a ToList copy because the ForEach removes from dtcnteqzer, and a
+                // Iterates over a ToList copy because the ForEach removes from pendingRequests, and a
                 // List cannot be changed while it is being enumerated. Each removed entry also has
                 // its polling thread aborted.
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.login) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.login) { x.Close(); pendingRequests.Remove(x); } });
             }
             // The entry must be in the list before the thread starts, since the polling thread
             // finds its entry by its own thread and First throws when none is present. It
-            // starts in state 0, the dtcntyufzko value.
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.login, 0, onSuccess, onError, thread));
+            // starts in the pending state.
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.login, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -309,13 +308,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -323,9 +322,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getTopPlayers) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getTopPlayers) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getTopPlayers, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getTopPlayers, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -343,13 +342,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -357,9 +356,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getUserData) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getUserData) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getUserData, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getUserData, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -379,13 +378,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -393,9 +392,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.setUserData) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.setUserData) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.setUserData, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.setUserData, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -415,13 +414,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -429,9 +428,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.uploadPic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.uploadPic) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.uploadPic, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.uploadPic, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -449,13 +448,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -463,9 +462,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getPicsCount) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getPicsCount) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getPicsCount, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getPicsCount, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -484,13 +483,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -498,9 +497,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getPic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getPic) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getPic, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getPic, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -519,13 +518,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -533,9 +532,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.likePic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.likePic) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.likePic, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.likePic, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         /// <summary>
@@ -564,13 +563,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -578,9 +577,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.changeInfo) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.changeInfo) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.changeInfo, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.changeInfo, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
        
@@ -599,13 +598,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -613,9 +612,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.deletePic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.deletePic) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.deletePic, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.deletePic, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -633,13 +632,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -647,9 +646,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.publicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.publicatePic) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.publicatePic, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.publicatePic, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -667,13 +666,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -681,9 +680,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.depublicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.depublicatePic) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.depublicatePic, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.depublicatePic, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -704,13 +703,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -718,9 +717,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getGalleryPic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getGalleryPic) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getGalleryPic, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getGalleryPic, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -739,13 +738,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -753,9 +752,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.checkIfClanExists) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.checkIfClanExists) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.checkIfClanExists, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.checkIfClanExists, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -775,13 +774,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -789,9 +788,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.createClan) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.createClan) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.createClan, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.createClan, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -810,13 +809,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -824,9 +823,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.joinClan) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.joinClan) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.joinClan, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.joinClan, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -844,13 +843,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -858,9 +857,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.quitClan) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.quitClan) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.quitClan, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.quitClan, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -878,13 +877,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -892,9 +891,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getUserIdByName) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getUserIdByName) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getUserIdByName, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getUserIdByName, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -912,13 +911,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -926,9 +925,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.forceQuitClan) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.forceQuitClan) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.forceQuitClan, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.forceQuitClan, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -946,13 +945,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -960,9 +959,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.friendRequest) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.friendRequest) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.friendRequest, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.friendRequest, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -980,13 +979,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -994,9 +993,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.deleteFriend) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.deleteFriend) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.deleteFriend, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.deleteFriend, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -1014,13 +1013,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1028,9 +1027,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getFriends) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getFriends) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getFriends, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getFriends, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -1048,13 +1047,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1062,9 +1061,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanCreator) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getClanCreator) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanCreator, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getClanCreator, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -1083,13 +1082,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1097,9 +1096,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.checkIfFriend) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.checkIfFriend) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.checkIfFriend, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.checkIfFriend, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -1117,13 +1116,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1131,9 +1130,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.friendRequestAccept) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.friendRequestAccept) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.friendRequestAccept, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.friendRequestAccept, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -1152,13 +1151,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1166,9 +1165,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanRating) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getClanRating) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanRating, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getClanRating, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -1187,13 +1186,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1201,9 +1200,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getClanPlayers) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getClanPlayers) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getClanPlayers, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getClanPlayers, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -1221,13 +1220,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1235,9 +1234,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.getTopClans) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.getTopClans) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.getTopClans, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.getTopClans, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         
@@ -1257,13 +1256,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1271,9 +1270,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.userAddLike) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.userAddLike) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.userAddLike, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.userAddLike, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -1293,13 +1292,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1307,9 +1306,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admDepublicatePic) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.admDepublicatePic) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admDepublicatePic, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.admDepublicatePic, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
         //API
@@ -1328,13 +1327,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1342,9 +1341,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admBanUser) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.admBanUser) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admBanUser, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.admBanUser, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
 
@@ -1368,13 +1367,13 @@ namespace dataCenter
 
                         if (result.StartsWith("$3$;") || result.StartsWith("$0$;") || result.StartsWith("$5$") || result == "")
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntvqwmrv;
+                            task.state = (int)requestState.failure;
                         }
                         else
                         {
-                            task.dtcntfonlw = (int)dtcntjjnnt.dtcntpmlpku;
+                            task.state = (int)requestState.success;
                         }
-                        task.dtcntdvcsv = result;
+                        task.result = result;
                         break;
                     }
                     Thread.Sleep(50);
@@ -1382,9 +1381,9 @@ namespace dataCenter
             }));
             if (overwriteCommand)
             {
-                lock (dtcnteqzer) dtcnteqzer.ToList().ForEach(x => { if (x.dtcntywcrm == (int)commands.admSetUserData) { x.Close(); dtcnteqzer.Remove(x); } });
+                lock (pendingRequests) pendingRequests.ToList().ForEach(x => { if (x.commandId == (int)commands.admSetUserData) { x.Close(); pendingRequests.Remove(x); } });
             }
-            lock (dtcnteqzer) dtcnteqzer.Add(new dtcntpdkay(this, (int)commands.admSetUserData, 0, onSuccess, onError, thread));
+            lock (pendingRequests) pendingRequests.Add(new pendingRequest(this, (int)commands.admSetUserData, (int)requestState.pending, onSuccess, onError, thread));
             thread.Start();
         }
 

@@ -50,9 +50,9 @@ public class GameManager : MonoBehaviour
     // reply is in, since the polling thread sets the state first.
     public static void Deliver(dataSender requests)
     {
-        foreach (dataSender.dtcntpdkay entry in requests.dtcnteqzer.Where(x => x.dtcntfonlw == -1 || x.dtcntfonlw == 1 && x.dtcntdvcsv != "").ToList())
+        foreach (dataSender.pendingRequest entry in requests.pendingRequests.Where(x => x.state == (int)dataSender.requestState.failure || x.state == (int)dataSender.requestState.success && x.result != "").ToList())
         {
-            entry.dtcntydyrm.First(h => h.Key == entry.dtcntfonlw).Value(entry.dtcntdvcsv);
+            entry.handlers.First(h => h.Key == entry.state).Value(entry.result);
         }
     }
 
