@@ -13,10 +13,6 @@ namespace dataCenter
         bool serverConnected = false;
         List<string> listMessages;
         List<string> listSend;
-        private string getEmpty()
-        {
-            return "";
-        }
         public chatClient(string ip, int port, string userID, string clan)
         {
             tcpc = null;
@@ -37,8 +33,7 @@ namespace dataCenter
                     nstream = this.tcpc.GetStream();
                     Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
                     string received = "";
-                    string send;
-                    string st2 = "";
+                    string line;
                     // The login line "1:userID:clan" is queued before serverConnected lets the send
                     // calls queue, so it is always the first line written after connecting.
                     this.listSend.Add("1:" + userID + ":" + clan);
@@ -81,19 +76,14 @@ namespace dataCenter
                         received = lines[lines.Length - 1];
                         for (int i = 0; i < lines.Length - 1; i++)
                         {
-                            send = lines[i].TrimEnd('\r');
+                            line = lines[i].TrimEnd('\r');
                             // Empty lines and a bare "$" are never delivered to listMessages.
-                            if (send != getEmpty() && send.Length > 0 && send != "$")
-                            {
-                                st2 = send;
-                            }
-                            if (st2 != "")
+                            if (line.Length > 0 && line != "$")
                             {
                                 lock (this.listMessages)
                                 {
-                                    this.listMessages.Add(st2);
+                                    this.listMessages.Add(line);
                                 }
-                                st2 = "";
                             }
 
                         }
