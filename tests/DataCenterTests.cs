@@ -120,7 +120,7 @@ public class DataCenterTests : DataCenterHarness
     static readonly string Png = Convert.ToBase64String(new byte[] { 137, 80, 78, 71 });
 
     [Fact]
-    public void D1_LoginCarriesIdAndSession_WrongPasswordAndNoLoginFail()
+    public void LoginCarriesIdAndSession_WrongPasswordAndNoLoginFail()
     {
         var ds = Sender();
         Assert.Equal("err:$3$;session", Call(ds, (ok, err) => ds.setUserData(1, 0, ok, err)));
@@ -132,7 +132,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D2_ProfileAndRanking()
+    public void ProfileAndRanking()
     {
         var ann = Sender();
         string annId = Login(ann, "ann");
@@ -147,7 +147,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D3_PictureGallery()
+    public void PictureGallery()
     {
         var ann = Sender();
         string annId = Login(ann, "ann");
@@ -166,7 +166,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D4_Clans()
+    public void Clans()
     {
         var ann = Sender();
         Login(ann, "ann");
@@ -187,7 +187,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D5_Friends()
+    public void Friends()
     {
         var ann = Sender();
         string annId = Login(ann, "ann");
@@ -202,7 +202,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D6_Moderation_RefusedForOthers_BannedLoginRefused()
+    public void Moderation_RefusedForOthers_BannedLoginRefused()
     {
         var ann = Sender();
         string annId = Login(ann, "ann");
@@ -220,7 +220,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D7_MissingRefusedAndEmptyRepliesAreFailures_NAIsAReply()
+    public void MissingRefusedAndEmptyRepliesAreFailures_NAIsAReply()
     {
         var ds = Sender();
         Assert.Equal("err:$0$;user", Call(ds, (ok, err) => ds.getUserData("99", ok, err)));
@@ -233,7 +233,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D7_OverwriteCommandRunsOnlyTheNewestHandler()
+    public void OverwriteCommandRunsOnlyTheNewestHandler()
     {
         var ds = Sender();
         Login(ds, "ann");
@@ -246,7 +246,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D7_ConcurrentRequestsOfOneKindReachTheirOwnHandlers()
+    public void ConcurrentRequestsOfOneKindReachTheirOwnHandlers()
     {
         var ann = Sender();
         Login(ann, "ann");
@@ -261,7 +261,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D7_RequestsMadeWhileOthersFinishAllReachTheirHandlers()
+    public void RequestsMadeWhileOthersFinishAllReachTheirHandlers()
     {
         var ds = Sender();
         Login(ds, "ann");
@@ -276,7 +276,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D8_CodingEscapesEverySeparatorAndSurvivesTheServer()
+    public void CodingEscapesEverySeparatorAndSurvivesTheServer()
     {
         var ds = Sender();
         string id = Login(ds, "ann");
@@ -290,7 +290,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D9_ChatReachesOthersAndTheClan_CloseEndsIt()
+    public void ChatReachesOthersAndTheClan_CloseEndsIt()
     {
         var chats = Chats("1:red", "2:red", "3:blue");
         chatClient ann = chats[0], bob = chats[1], cid = chats[2];
@@ -306,7 +306,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D9_LinesQueuedWhileTheClientWritesAllArriveInOrder()
+    public void LinesQueuedWhileTheClientWritesAllArriveInOrder()
     {
         var chats = Chats("1:red", "2:red");
         chatClient ann = chats[0], bob = chats[1];
@@ -328,7 +328,7 @@ public class DataCenterTests : DataCenterHarness
     }
 
     [Fact]
-    public void D9_ChatWithNothingListeningReportsFailure()
+    public void ChatWithNothingListeningReportsFailure()
     {
         var chat = new chatClient("127.0.0.1", FreePort(), "1", "");
         WaitUntil(() => chat.getMessages().Any(m => m.StartsWith("$5$:")));
