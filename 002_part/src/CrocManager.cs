@@ -147,7 +147,7 @@ public class CrocManager : Photon.MonoBehaviour {
                         }
                         else
                          {AudioManager.instance.PlaySound2D(fxEnd);}                         
-                        int finalScore = (int)GameManager.singleton.myLikes + s;
+                        int finalScore = GameManager.singleton.myLikes + s;
                             Hashtable t = new Hashtable
                             {{"score", finalScore}};
                         PhotonNetwork.player.SetCustomProperties(t);
@@ -413,18 +413,18 @@ public class CrocManager : Photon.MonoBehaviour {
     [PunRPC]
     public void SetState(int i, float timeS)
     {
-        if (i == 0) { state = CState.START; }
-        else if (i == 1)
+        if (i == (int)CState.START) { state = CState.START; }
+        else if (i == (int)CState.COUNTDOWN)
         {
             state = CState.COUNTDOWN;
             startTimeRound = timeS;
         }
-        else if (i == 2)
+        else if (i == (int)CState.ROUND)
         {
             state = CState.ROUND;
             startTimeRound = timeS;
         }
-        else if (i == 3)
+        else if (i == (int)CState.FINISHED)
         {
             state = CState.FINISHED;
             startTimeRound = timeS;
@@ -671,7 +671,7 @@ public class CrocManager : Photon.MonoBehaviour {
 
         //HOTSTART
         if (PhotonNetwork.isMasterClient)
-            if (state == 0 || state == CState.COUNTDOWN)
+            if (state == CState.START || state == CState.COUNTDOWN)
             {
                 if (GameManager.singleton.BTS.activeSelf && Input.GetKeyDown(KeyCode.F1))
                     GameManager.singleton.BTS.GetComponent<Button>().OnSubmit(null);
@@ -714,7 +714,7 @@ public class CrocManager : Photon.MonoBehaviour {
     {
         GameManager.singleton.roomName.text = PhotonNetwork.room.Name + " (" + rPrivate + ") " + PhotonNetwork.playerList.Length.ToString() + "/12";
         GameManager.singleton.roomPlayersHeader.text = Language.Get("TPL") + " " + PhotonNetwork.playerList.Length.ToString() + "/12";
-        if (state == 0 || state == CState.COUNTDOWN)
+        if (state == CState.START || state == CState.COUNTDOWN)
         {
             if (PhotonNetwork.isMasterClient) { photonView.RPC("SetState", PhotonTargets.AllBuffered, (int)CState.START, 0f); }
             state = CState.START;
@@ -735,7 +735,7 @@ public class CrocManager : Photon.MonoBehaviour {
     {
         GameManager.singleton.roomName.text = PhotonNetwork.room.Name + " (" + rPrivate + ") " + PhotonNetwork.playerList.Length.ToString() + "/12";
         GameManager.singleton.roomPlayersHeader.text = Language.Get("TPL") + " " + PhotonNetwork.playerList.Length.ToString() + "/12";
-        if (state == 0 || state == CState.COUNTDOWN)
+        if (state == CState.START || state == CState.COUNTDOWN)
         {
             if (PhotonNetwork.isMasterClient) { photonView.RPC("SetState", PhotonTargets.AllBuffered, (int)CState.START, 0f); }
             state = CState.START;

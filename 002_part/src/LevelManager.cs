@@ -675,7 +675,7 @@ public class LevelManager : Photon.MonoBehaviour
     }
 
 	public void TakeScreen(){
-		Texture2D screenshot = (Texture2D)localPlayer.draw.textureNew;
+		Texture2D screenshot = localPlayer.draw.textureNew;
 		byte[] screenshotBytes = screenshot.EncodeToPNG();
 		string img64 = System.Convert.ToBase64String(screenshotBytes);
 		GameManager.singleton.SavePics (img64, RandomValue.ToString(), System.DateTime.Now.ToString ("yyyy-MM-dd_HH-mm-ss"), localPlayer.savePoints);
@@ -834,11 +834,11 @@ public class LevelManager : Photon.MonoBehaviour
 		WinnerText.text = GetPlayer(p).photonView.owner.NickName;
         WinnerLOGO.text = Language.Get("WLOGO");    
 		GameManager.singleton.ScoreFinalPanel.gameObject.SetActive(true);
-        int lastplus = (int)GameManager.singleton.myLikes;
+        int lastplus = GameManager.singleton.myLikes;
 		GameManager.singleton.scoreFinal.text = "+" + localPlayer.savePoints.ToString();
 		int addScore = lastplus + localPlayer.savePoints;
 		ExitGames.Client.Photon.Hashtable hashtable = new ExitGames.Client.Photon.Hashtable {
-			{ "score", (int)(addScore) }
+			{ "score", addScore }
 		};
 		PhotonNetwork.player.SetCustomProperties (hashtable, null, false);
 		GameManager.singleton.SaveMyScore (theplus, localPlayer.savePoints);
