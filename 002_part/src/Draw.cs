@@ -539,7 +539,7 @@ public class Draw : MonoBehaviour {
         // The texture is reassigned only when it differs from the one already set.
         if (LevelManager.instance.PlanesTexture[i].material.mainTexture != textureNew)
         {
-            LevelManager.instance.PlanesTexture[i].material.mainTexture = textureNew as Texture;            
+            LevelManager.instance.PlanesTexture[i].material.mainTexture = textureNew;            
         }
 
 	}
@@ -549,7 +549,7 @@ public class Draw : MonoBehaviour {
         {
             return;
         }
-		CrocManager.singleton.Plane.GetComponent<MeshRenderer>().material.mainTexture = textureNew as Texture;
+		CrocManager.singleton.Plane.GetComponent<MeshRenderer>().material.mainTexture = textureNew;
 	}
 
 	/// <summary>
@@ -720,9 +720,7 @@ public class Draw : MonoBehaviour {
     {
         for (int i = 0; i < 200; i++)
         {
-            Vector2 v2;
-            v2 = new Vector2();
-            v2 = Vector2.Lerp(First_Pos, Last_Pos, i / 199f);
+            Vector2 v2 = Vector2.Lerp(First_Pos, Last_Pos, i / 199f);
             if (Points.Count > 0)
             {
                 // Consecutive samples that land on the same pixel are stored only once, since

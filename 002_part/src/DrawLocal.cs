@@ -495,8 +495,7 @@ public class DrawLocal : MonoBehaviour
 		// don't decode as an image, so a bad message changes nothing.
 		if (receivedByte == null || LevelManager.instance.Planes == null) return;
 		if (pos < 0 || pos >= LevelManager.instance.Planes.Count()) return;
-		Texture2D p;
-		p = new Texture2D(sizeX, sizeY, TextureFormat.RGB24, false);
+		Texture2D p = new Texture2D(sizeX, sizeY, TextureFormat.RGB24, false);
 		p.filterMode = FilterMode.Point;
 		if (!p.LoadImage(receivedByte)) return;
 		// The decoded picture also replaces the local drawing texture, so later strokes paint on
@@ -513,8 +512,7 @@ public class DrawLocal : MonoBehaviour
 		Array.Reverse(pixels);
 
 
-		Texture2D myTexture2D;
-		myTexture2D = new Texture2D(sizeX, sizeY);
+		Texture2D myTexture2D = new Texture2D(sizeX, sizeY);
 		myTexture2D.SetPixels32(pixels);
 		myTexture2D.Apply();
 
@@ -526,8 +524,7 @@ public class DrawLocal : MonoBehaviour
 			Color32[] _pixels = savedTextures[savedTextures.Count - 1 - history_id].GetPixels32();
 
 
-			Texture2D txt2D;
-			txt2D = new Texture2D(sizeX, sizeY);
+			Texture2D txt2D = new Texture2D(sizeX, sizeY);
 			txt2D.SetPixels32(_pixels);
 			txt2D.Apply();
 
