@@ -19,12 +19,12 @@ namespace dataCenter
             this.port = port;
 
         }
-        private string sendRequest(string command, string host, int port, string partA, string partB)
+        private string sendRequest(string command, string host, int port, string userId, string session)
         {
             string request = command;
-            // The request line has the form command|partA;partB; with the default fields, "ping"
+            // The request line has the form command|userId;session; with the default fields, "ping"
             // becomes "ping|0;0".
-            request += "|" + partA + ";" + partB;
+            request += "|" + userId + ";" + session;
             string reply = "";
             TcpClient tcpc = null;
 
